@@ -1062,7 +1062,7 @@ public class CameraController : MonoBehaviour {
         float rotateSpeedX = 0f;　// 水平方向の移動値
         float rotateSpeedZ = 0f;  // 垂直方向の移動値
 
-        IObservable<Touch[]> stream = Observable.EveryUpdate()
+        System.IObservable<Touch[]> stream = Observable.EveryUpdate()
             .Select(touches => Input.touches);
         stream.Where(_ => !isMenuOpen && !isAutoCamera && isCameraMode)
             .Where(_ => !(GetComponent<GameManager>().gameState.Value == GameState.Idle && SaveData.GetInt("isTutorialDone",0) == 0))

@@ -1,0 +1,110 @@
+// 打ち込まれた命令を Unity の入力に変え、画面に見えるものを書き出す
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Parade.Example
+{
+    public static class Host
+    {
+        public static Action<string> Print;
+        public static bool Log;
+        static readonly string[] alwaysShown = { "Exception", "Error", "share:", "OpenURL", "notification", "ad:", "store:", "leaderboard", "Application.Quit", "play games" };
+
+        public static void Show(string what)
+        {
+            if (Log || alwaysShown.Any(what.StartsWith)) Print?.Invoke(what);
+        }
+
+        static readonly Vector2 center = new Vector2(Screen.width / 2f, Screen.height / 2f);
+
+        /// 一つの命令を実行し、答えを返す
+        public static string Run(string line)
+        {
+            var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return "";
+            switch (words[0])
+            {
+                case "wait":
+                    Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    return "";
+                case "tap":
+                    Engine.Tap(center);
+                    Engine.Run(2 * Engine.FrameStep);
+                    return "";
+                case "swipe":
+                    var delta = words.Length < 2 ? Vector2.zero : words[1] switch
+                    {
+                        "up" => new Vector2(0, 80), "down" => new Vector2(0, -80), "left" => new Vector2(-80, 0), "right" => new Vector2(80, 0), _ => Vector2.zero
+                    };
+                    if (delta == Vector2.zero) return "swipe up|down|left|right\n";
+                    Engine.Swipe(center, delta);
+                    Engine.Run(3 * Engine.FrameStep);
+                    return "";
+                case "click":
+                    if (words.Length < 2) return "click NAME\n";
+                    var result = Click(words[1]);
+                    Engine.Step();
+                    return result;
+                case "back":
+                    Engine.PressKey(KeyCode.Escape);
+                    Engine.Step();
+                    return "";
+                case "pause":
+                case "resume":
+                    Engine.SendApplicationPause(words[0] == "pause");
+                    Engine.Step();
+                    return words[0] == "pause" ? "(app in background)\n" : "(app back)\n";
+                case "show":
+                    return Describe();
+                case "log":
+                    Log = words.Length > 1 && words[1] == "on";
+                    return "";
+                default:
+                    return "unknown command: " + words[0] + "\n";
+            }
+        }
+
+        /// NAME は名前か Parent/Child の道。同じ名前が見えていれば道で選ぶ
+        static string Click(string path)
+        {
+            var matches = Engine.LiveObjects.Where(o => Matches(o, path)).ToList();
+            var shown = matches.Where(o => Engine.IsShown(o)).ToList();
+            if (shown.Count > 1) shown = shown.Where(o => o.GetComponent<Selectable>() == null || o.GetComponent<Selectable>().interactable).ToList();
+            if (shown.Count > 1) return "which one? " + string.Join(", ", shown.Select(Engine.PathOf)) + "\n";
+            if (shown.Count == 1) return Engine.Click(shown[0]) ? "" : "(" + path + " does not respond)\n";
+            return matches.Count == 0 ? "no " + path + "\n" : "(" + path + " is not shown)\n";
+        }
+        static bool Matches(GameObject o, string path)
+        {
+            string full = "/" + Engine.PathOf(o).Replace("(Clone)", "");
+            return full.EndsWith("/" + path);
+        }
+
+        /// 見えている画面: パネル、文字、プレイヤー、パレード、コイン
+        public static string Describe()
+        {
+            var sb = new StringBuilder();
+            var cam = Camera.main;
+            var game = cam.GetComponent<GameManager>();
+            sb.AppendLine($"time {Engine.Time:0.00}s  beat {game.BeatCounter.Value}  state {game.gameState.Value}  coins {cam.GetComponent<PointManager>().CoinOwned.Value}  stage {SaveData.GetInt("stageIndex", 0)}  level {SaveData.GetInt("playerLevel", 0)}");
+            var player = GameObject.Find("Players").transform;
+            sb.AppendLine("player: " + string.Join(", ", Enumerable.Range(0, player.childCount).Select(i => player.GetChild(i).name.Replace("(Clone)", ""))));
+            var members = GameObject.Find("Members").transform;
+            var parade = Enumerable.Range(0, members.childCount).Select(i => members.GetChild(i).GetComponent<AnimalController>())
+                .Where(a => a != null).GroupBy(a => a.id + (a.isEnemy ? " (enemy)" : "")).Select(g => g.Key + " x" + g.Count());
+            sb.AppendLine("parade: " + string.Join(", ", parade));
+            var markers = GameObject.Find("Markers").transform;
+            var moles = markers.GetComponentsInChildren<MoleController>().Select(m => m.name.Replace("(Clone)", "") + " z" + m.transform.position.z.ToString("0.0"));
+            if (moles.Any()) sb.AppendLine("markers: " + string.Join(", ", moles));
+            var panels = Engine.LiveObjects.Where(o => o.GetComponents<Canvas>().Any(c => c.enabled) && Engine.IsShown(o) && o.transform.parent != null && o.name != "Screen" && o.name != "HUD");
+            sb.AppendLine("shown: " + string.Join(", ", panels.Select(o => o.name)));
+            foreach (var text in Engine.LiveObjects.SelectMany(o => o.GetComponents<Text>()).Where(t => !string.IsNullOrEmpty(t.text) && Engine.IsShown(t.gameObject)))
+                sb.AppendLine("  " + Engine.PathOf(text.gameObject).Replace("Canvas/", "") + ": " + text.text.Replace("\n", " "));
+            return sb.ToString();
+        }
+    }
+}

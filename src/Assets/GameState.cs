@@ -1,0 +1,7 @@
+// ゲームの状態
+public enum GameState
+{
+    Stop,
+    Idle,
+    Battle,
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// 建物のプレハブにつける
+public class BuildingData : MonoBehaviour
+{
+    public string id;
+}

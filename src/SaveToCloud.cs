@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using GooglePlayGames;
+using GooglePlayGames.BasicApi.SavedGame;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+// Google Play のクラウドに保存データを預ける（PlayerPrefs "saveInGooglePlay" が 1 の時）
+public static class SaveToCloud
+{
+    const string FILE_NAME = "parade";
+    static SettingController settingController;
+
+    // 起動時: 前に Google Play を選んでいれば黙ってサインインし、クラウドのデータを使う
+    public static void Sync(LoadingController loadingController)
+    {
+        if (PlayerPrefs.GetInt("saveInGooglePlay", 0) != 1)
+        {
+            loadingController.LoadedFromPlayGames();
+            return;
+        }
+        PlayGamesPlatform.Activate().Authenticate(success => {
+            if (!success)
+            {
+                loadingController.LoadedFromPlayGames();
+                return;
+            }
+            Open(game => Read(game, data => {
+                if (data.Length > 0)
+                {
+                    TakeCloudData(data);
+                }
+                loadingController.LoadedFromPlayGames();
+            }), loadingController.LoadedFromPlayGames);
+        }, true);
+    }
+
+    // 設定画面から: サインインして、クラウドにデータがあればどちらを使うか選んでもらう
+    public static void Login(bool askWhichData, SettingController controller, ForceLoginPopup forceLoginPopup)
+    {
+        settingController = controller;
+        PlayGamesPlatform.Activate().Authenticate(success => {
+            controller.HideCover();
+            if (!success)
+            {
+                return;
+            }
+            PlayerPrefs.SetInt("saveInGooglePlay", 1);
+            controller.GPSButtonSignIn(false);
+            Open(game => Read(game, data => {
+                if (askWhichData && data.Length > 0)
+                {
+                    forceLoginPopup.ShowPopup(game.LastModifiedTimestamp.ToString());
+                }
+                else
+                {
+                    UseDeviceData();
+                }
+            }), null);
+        }, false);
+    }
+
+    public static void UseCloudData()
+    {
+        Open(game => Read(game, data => {
+            TakeCloudData(data);
+            if (settingController != null)
+            {
+                settingController.SuccessRestore();
+            }
+            else
+            {
+                SceneManager.LoadScene(0);
+            }
+        }), null);
+    }
+
+    public static void UseDeviceData()
+    {
+        SaveData.Save();
+        byte[] data = File.ReadAllBytes(SaveData.FilePath);
+        Open(game => PlayGamesPlatform.Instance.SavedGame.CommitUpdate(game,
+            new SavedGameMetadataUpdate.Builder().WithUpdatedDescription("PARADE " + DateTime.Now).Build(), data,
+            (status, saved) => Debug.Log("cloud save: " + status)), null);
+    }
+
+    public static void SignOut()
+    {
+        PlayGamesPlatform.Activate().SignOut();
+    }
+
+    static void Open(Action<ISavedGameMetadata> opened, Action failed)
+    {
+        PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution(FILE_NAME, DataSource.ReadCacheOrNetwork,
+            ConflictResolutionStrategy.UseLongestPlaytime, (status, game) => {
+                if (status == SavedGameRequestStatus.Success)
+                {
+                    opened(game);
+                }
+                else if (failed != null)
+                {
+                    failed();
+                }
+            });
+    }
+
+    static void Read(ISavedGameMetadata game, Action<byte[]> read)
+    {
+        PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, (status, data) => read(status == SavedGameRequestStatus.Success ? data : new byte[0]));
+    }
+
+    static void TakeCloudData(byte[] data)
+    {
+        File.WriteAllBytes(SaveData.FilePath, data);
+        SaveData.Load();
+    }
+}
