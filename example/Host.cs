@@ -92,7 +92,7 @@ namespace Parade.Example
             var game = cam.GetComponent<GameManager>();
             sb.AppendLine($"time {Engine.Time:0.00}s  beat {game.BeatCounter.Value}  state {game.gameState.Value}  coins {cam.GetComponent<PointManager>().CoinOwned.Value}  stage {SaveData.GetInt("stageIndex", 0)}  level {SaveData.GetInt("playerLevel", 0)}");
             var player = GameObject.Find("Players").transform;
-            sb.AppendLine("player: " + string.Join(", ", Enumerable.Range(0, player.childCount).Select(i => player.GetChild(i).name.Replace("(Clone)", ""))));
+            sb.AppendLine("player: " + string.Join(", ", Enumerable.Range(0, player.childCount).Select(i => player.GetChild(i).name.Replace("(Clone)", "") + " z" + player.GetChild(i).position.z.ToString("0.0"))));
             var members = GameObject.Find("Members").transform;
             var parade = Enumerable.Range(0, members.childCount).Select(i => members.GetChild(i).GetComponent<AnimalController>())
                 .Where(a => a != null).GroupBy(a => a.id + (a.isEnemy ? " (enemy)" : "")).Select(g => g.Key + " x" + g.Count());

@@ -234,6 +234,9 @@ namespace Parade.Example
             cameraModeController.popupController = popup;
             cameraModeController.hudController = hud;
 
+            tutorial.textPanel = Panel("textPanel", tutorial.transform);
+            Place(tutorial, tutorial.textPanel, "tutorialText");
+
             memberController.hudController = hud;
             memberController.memberBoxController = memberBox;
             playersManager.profileController = profile;
@@ -254,6 +257,17 @@ namespace Parade.Example
             screen.loginPopup = loginPopups;
             screen.appInfo = appInfo;
             screen.photoShot = photoShot;
+            screen.point = Panel("point", screen.transform).AddComponent<Text>();
+            screen.fps = Panel("debug", screen.transform).AddComponent<Text>();
+            screen.homeUI = Panel("homeUI", screen.transform);
+            Place(screen, screen.homeUI, "startButton", "memberButton", "landscapeButton", "buttonSetting", "profileButton", "cameraButton", "difficultyButton", "difficultyText", "topPoint", "timeBonus");
+            Place(screen, screen.timeBonus, "earnByAdButton");
+            screen.pause = Panel("pause", screen.transform);
+            Place(screen, screen.pause, "continueButton", "retryButton", "homeButton");
+            screen.gameOver = Panel("gameOver", screen.transform);
+            Place(screen, screen.gameOver, "gameoverEndButton", "gameoverContinueButton", "gameoverSecond");
+            screen.difficulty = Panel("difficulty", screen.transform);
+            Place(screen, screen.difficulty, "easyButton", "normalButton", "hardButton", "extremeButton");
 
             hud.playersManager = playersManager;
             hud.profileController = profile;
@@ -267,13 +281,17 @@ namespace Parade.Example
             popup.profileController = profile;
             popup.photoModeController = cameraModeController;
             popup.takePicturePopup = takePicture.gameObject;
+            takePicture.rootCanvas = canvas.GetComponent<Canvas>();
             popup.loginPopups = loginPopups;
             popup.appInfo = appInfo;
-            popup.ernedCoin = AdjustedText("ernedCoin", loginPopups.transform);
-            popup.getCoinButton = Ui<Button>("getCoinButton", loginPopups.transform);
-            popup.getCoinTwiceButton = Ui<Button>("getCoinTwiceButton", loginPopups.transform);
-            popup.getCoinCloseButton = Ui<Button>("getCoinCloseButton", loginPopups.transform);
-            popup.closeAppInfoButton = Ui<Button>("closeAppInfoButton", appInfo.transform);
+            popup.loginBonus = Panel("loginBonus", loginPopups.transform);
+            popup.ernedCoin = AdjustedText("ernedCoin", popup.loginBonus.transform);
+            Place(popup, popup.loginBonus, "getCoinButton", "getCoinTwiceButton", "getCoinCloseButton", "ernedCoinDescription", "coinLimit");
+            Place(popup, appInfo, "closeAppInfoButton");
+            popup.successMessage = Panel("successMessage", popup.transform);
+            Place(popup, popup.successMessage, "successAnimalName");
+            popup.successPopup = Panel("successPopup", popup.transform);
+            Place(popup, popup.successPopup, "continueButtonSuccess", "shareButton");
             popup.photoSuccess = Ui<PhotoController>("photoSuccess", popup.transform);
             popup.photoFailedRight = Ui<PhotoController>("photoFailedRight", popup.transform);
             popup.photoFailedLeft = Ui<PhotoController>("photoFailedLeft", popup.transform);
@@ -381,6 +399,15 @@ namespace Parade.Example
             var button = Ui<Button>(name, parent);
             button.gameObject.AddComponent<AdjustRectOfShopButton>().textObject = AdjustedText("text", button.transform).gameObject;
             return button;
+        }
+        /// パネルの中のプレースホルダー（名前はフィールドの名前）
+        static void Place(Component owner, GameObject panel, params string[] fields)
+        {
+            foreach (var name in fields)
+            {
+                var field = owner.GetType().GetField(name);
+                field.SetValue(owner, Engine.Placeholder(field.FieldType, name, panel));
+            }
         }
         static BottomBarController BottomBar(Transform parent) => Ui<BottomBarController>("BottomBar", parent);
         static GameObject ListItem<T>(string name) where T : Component

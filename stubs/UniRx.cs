@@ -59,10 +59,19 @@ namespace UniRx
     internal static class MainThread
     {
         internal static HistoricalScheduler Scheduler = NewScheduler();
-        internal static readonly System.Reactive.Subjects.Subject<long> update = new System.Reactive.Subjects.Subject<long>();
-        internal static readonly System.Reactive.Subjects.Subject<long> lateUpdate = new System.Reactive.Subjects.Subject<long>();
+        internal static System.Reactive.Subjects.Subject<long> update = new System.Reactive.Subjects.Subject<long>();
+        internal static System.Reactive.Subjects.Subject<long> lateUpdate = new System.Reactive.Subjects.Subject<long>();
         static HistoricalScheduler NewScheduler() => new HistoricalScheduler(new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero));
-        static MainThread() { Engine.HostReset += () => Scheduler = NewScheduler(); }
+        // 新しい実行: フレームと時間の流れも新しく
+        static MainThread()
+        {
+            Engine.HostReset += () =>
+            {
+                Scheduler = NewScheduler();
+                update = new System.Reactive.Subjects.Subject<long>();
+                lateUpdate = new System.Reactive.Subjects.Subject<long>();
+            };
+        }
 
         internal static void Update(double time)
         {

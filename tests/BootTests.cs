@@ -1,6 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Audio;
 using Xunit;
 
 namespace Parade.Tests
@@ -8,16 +9,82 @@ namespace Parade.Tests
     public class BootTests
     {
         [Fact]
-        public void FreshInstallLoadsTextsAndReachesCharacterChoiceWithTheBeatRunning()
+        public void FreshInstallLoadsTextsAndReachesCharacterChoiceWithTheMusicRunning()
         {
             using var game = new Game();
-            game.Wait(3);
+            game.Wait(4);
             Assert.Equal("localizeEn", SaveData.GetString("localizeLang"));
-            Assert.Equal("Normal", game.Find<ScreenController>().difficultyText.text);
-            Assert.Contains("shown: chooseCharacterLabel", game.Do("show"));
+            Assert.Equal("City", game.Find<LandscapeBoxController>().stageTitle.text);
+            Assert.True(game.Shown("chooseCharacterLabel"));
+            Assert.Contains(game.Events, e => e.StartsWith("sound: baseCITY"));
             var beat = game.Get<GameManager>().BeatCounter.Value;
             game.Wait(GameManager.TimePer16Beat * 4);
             Assert.Equal(beat + 4, game.Get<GameManager>().BeatCounter.Value);
+        }
+
+        [Fact]
+        public void SavedVolumesAndAnExpiredStageApplyAtBoot()
+        {
+            using var game = new Game(() =>
+            {
+                Game.TutorialDone();
+                SaveData.SetFloat("volumeSE", 0.5f);
+                SaveData.SetFloat("volumeBGM", 0.25f);
+                SaveData.SetString("lastChangeStageTime", (DateTime.Now - TimeSpan.FromHours(4)).ToString());
+            });
+            game.Wait(2.5f);
+            var mixer = game.Get<GameManager>().audioMixer;
+            Assert.Equal(-30f, mixer.values["SE"]);
+            Assert.Equal(-45f, mixer.values["BGM"]);
+            Assert.Equal(1, SaveData.GetInt("stageIndex"));
+            Assert.Equal("Kitchen", game.Find<StageInfoController>().stageTitle.text);
+            Assert.Equal(new[] { "Pans" }, game.Find<BuildingController>().GetComponentsInChildren<BuildingData>().Select(b => b.id).Distinct());
+        }
+
+        [Fact]
+        public void SavedDataSurvivesSaveAndANewStart()
+        {
+            string folder;
+            using (var first = new Game())
+            {
+                first.Wait(2.5f);
+                var item = new ListItemData { ownedNum = 2 };
+                SaveData.SetClass("Dog", item);
+                item.ownedNum = 5;
+                SaveData.SetList("purchasedShopItem", new List<string> { "coindoubler" });
+                SaveData.SetInt("playerLevel", 3);
+                SaveData.Save();
+                SaveData.SetInt("playerLevel", 4);
+                folder = first.DataPath;
+                using var second = new Game(copyFrom: folder);
+                Assert.Equal(2, SaveData.GetClass("Dog", new ListItemData()).ownedNum);
+                Assert.Equal(new[] { "coindoubler" }, SaveData.GetList("purchasedShopItem", new List<string>()));
+                Assert.Equal(3, SaveData.GetInt("playerLevel"));
+            }
+        }
+
+        [Fact]
+        public void AnotherLanguageChangesTextsAndFrenchAddsItsArticle()
+        {
+            using var game = new Game();
+            game.Wait(3);
+            SaveData.SetString("localizeLang", "localizeFr");
+            LocalizationManager.instance.LoadLocalizedText("localizeFr");
+            Assert.Equal("chat", LocalizationManager.instance.GetLocalizedValue("M_CAT"));
+            Assert.Equal("un chat", LocalizationManager.instance.GetLocalizedValueParticle("M_CAT", LocalizationManager.ParticleType.Indefinite));
+        }
+
+        [Fact]
+        public void HorizontalSwipesChooseACharacterThenTheTutorialButtonShows()
+        {
+            using var game = new Game();
+            game.Do("wait 3\nswipe right");
+            game.Wait(0.5f);
+            Assert.Equal("girl", SaveData.GetString("playerId"));
+            Assert.Equal("girl(Clone)", game.Find<PlayersManager>().GetPlayer().name);
+            game.Do("swipe right\nwait 1.2");
+            Assert.Equal("man", SaveData.GetString("playerId"));
+            Assert.True(game.Shown("playTutorialButton"));
         }
     }
 }

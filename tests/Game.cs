@@ -16,11 +16,18 @@ namespace Parade.Tests
         public readonly string DataPath = Path.Combine(Path.GetTempPath(), "parade-test-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Printed = new List<string>();
 
-        public Game(Action<string> prepare = null)
+        /// prepare: 起動前の保存データ。copyFrom: 前の実行のデータフォルダ（新しい起動）
+        public Game(Action prepare = null, string copyFrom = null)
         {
             Directory.CreateDirectory(DataPath);
+            if (copyFrom != null)
+                foreach (var f in Directory.GetFiles(copyFrom)) File.Copy(f, Path.Combine(DataPath, Path.GetFileName(f)));
             Engine.Reset(DataPath);
-            prepare?.Invoke(DataPath);
+            // 新しいプロセスの静的な値
+            GameManager.WalkSpeed.Value = GameManager.NormalSpeed;
+            GameManager.TimeOfFirstBeatCounter = 0;
+            prepare?.Invoke();
+            SaveData.Save();
             UnityEngine.Random.InitState(7);
             Program.Start(DataPath, Printed.Add);
         }
@@ -29,12 +36,56 @@ namespace Parade.Tests
         public void Wait(float seconds) => Engine.Run(seconds);
         public T Get<T>() => Camera.main.GetComponent<T>();
         public T Find<T>() where T : Component => Engine.LiveObjects.SelectMany(o => o.GetComponents<T>()).First();
+        public bool Shown(string name) => Engine.LiveObjects.Any(o => o.name == name && o.GetComponents<UnityEngine.UI.Canvas>().Any(c => c.enabled) && Engine.IsShown(o));
+        /// チュートリアルを終えたデータ
+        public static void TutorialDone() { SaveData.SetInt("isTutorialDone", 1); SaveData.SetInt("difficulty", 1); }
         public IEnumerable<string> Events => Engine.Events;
 
         public void Dispose()
         {
-            Assert.DoesNotContain(Engine.Events, e => e.StartsWith("Exception"));
+            var error = Engine.Events.FirstOrDefault(e => e.StartsWith("Exception"));
+            Assert.True(error == null, error);
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
+        }
+    }
+}
+
+namespace Parade.Tests
+{
+    public static class Play
+    {
+        /// 非公開のフィールド（バトルの状態など）を読む
+        public static T Field<T>(this object o, string name) =>
+            (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o);
+        public static BattleData Battle(this Game game) => game.Get<BattleManager>().Field<BattleData>("battleData");
+
+        /// 拍 beat の「ちょうど」まで待ち、入力が届くフレームを合わせて動く（move: 0 タップ、2/4/6/8 スワイプ）
+        public static void ActOnBeat(this Game game, int beat, int move, float offset = 0)
+        {
+            float now = (Time.time - GameManager.TimeOfFirstBeatCounter) / GameManager.TimePer16Beat;
+            float d = ((beat - now) % GameManager.BeatOfBGMLength + GameManager.BeatOfBGMLength * 1.5f) % GameManager.BeatOfBGMLength - GameManager.BeatOfBGMLength / 2f;
+            int lag = move == 0 ? 1 : 2;
+            int frames = Mathf.RoundToInt((d + offset) * GameManager.TimePer16Beat / Engine.FrameStep) - lag;
+            for (int i = 0; i < frames; i++) Engine.Step();
+            game.Do(move == 0 ? "tap" : "swipe " + (move == 2 ? "down" : move == 8 ? "up" : move == 4 ? "left" : "right"));
+        }
+
+        /// 敵のパターンを拍どおりに返す。Easy はタップ。返した拍の数
+        public static int RepeatPattern(this Game game, int maxSeconds = 20)
+        {
+            var checker = game.Get<BeatChecker>();
+            bool easy = SaveData.GetInt("difficulty", 1) == 0;
+            int hits = 0;
+            for (int f = 0; f < maxSeconds * 60 && checker.enemyBeats.Count == 0; f++) Engine.Step();
+            while (checker.enemyBeats.Count > 0)
+            {
+                float now = (Time.time - GameManager.TimeOfFirstBeatCounter) / GameManager.TimePer16Beat;
+                var next = checker.enemyBeats.OrderBy(kv => ((kv.Key - now) % 128 + 192) % 128).First();
+                game.ActOnBeat(next.Key, easy ? 0 : next.Value);
+                hits++;
+                Engine.Run(0.05f);
+            }
+            return hits;
         }
     }
 }

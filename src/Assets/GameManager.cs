@@ -152,6 +152,7 @@ public class GameManager : MonoBehaviour
 	{
       	yield return new WaitForSeconds(0.1f);
 		gameState.Value = GameState.Idle;
+		ChangeStageIfNeeded();
       
       	if(SaveData.GetInt("isTutorialDone", 0) != 0)
           StartGame();
@@ -159,7 +160,6 @@ public class GameManager : MonoBehaviour
       	if(SaveData.GetInt("isTutorialDone", 0) == 0)
         	StartCoroutine(ShowSelectCharacter());
       
-		ChangeStageIfNeeded();
 	}
 	
 	IEnumerator ShowSelectCharacter()

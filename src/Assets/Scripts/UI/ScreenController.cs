@@ -421,7 +421,7 @@ public class ScreenController : MonoBehaviour {
 		}, (float size) => {
 			homeUI.GetComponent<CanvasGroup> ().alpha = size;
 		}, 0, 0.2f).SetEase (Ease.Linear).OnComplete (() => {
-			homeUI.GetComponent<Canvas> ().enabled = false;
+			homeUI.GetComponent<Canvas> ().enabled = isScreenUIShowing;
 		});
 	}
 
