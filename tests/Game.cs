@@ -70,6 +70,31 @@ namespace Parade.Tests
             game.Do(move == 0 ? "tap" : "swipe " + (move == 2 ? "down" : move == 8 ? "up" : move == 4 ? "left" : "right"));
         }
 
+        /// チュートリアルを終えたデータでバトルを始める
+        public static Game StartBattle(Action prepare = null)
+        {
+            var game = new Game(() => { Game.TutorialDone(); prepare?.Invoke(); });
+            game.Do("wait 2.5\nclick startButton");
+            return game;
+        }
+
+        /// 新しい仲間: 写真を撮って、仲間に加える
+        public static void TakeNewMember(this Game game)
+        {
+            game.Do("wait 2.5\nclick shotButton\nwait 1\nclick continueButtonSuccess\nwait 0.5");
+        }
+
+        /// 何ターンも返す（新しい仲間は写真を撮って加える）
+        public static void PlayTurns(this Game game, int turns)
+        {
+            for (int i = 0; i < turns; i++)
+            {
+                game.RepeatPattern();
+                game.Wait(0.1f);
+                if (game.Battle().battleState.Value == BattleState.ShowingPopup) game.TakeNewMember();
+            }
+        }
+
         /// 敵のパターンを拍どおりに返す。Easy はタップ。返した拍の数
         public static int RepeatPattern(this Game game, int maxSeconds = 20)
         {

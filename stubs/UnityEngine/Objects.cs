@@ -10,7 +10,8 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
+        string name_;
+        public virtual string name { get => name_; set => name_ = value; }
         internal bool destroyed;
         internal bool IsAlive => !destroyed;
 
@@ -145,7 +146,8 @@ namespace UnityEngine
     {
         internal GameObject gameObject_;
         internal bool awoken, started, enabledSent;
-        public GameObject gameObject { get => gameObject_; internal set { gameObject_ = value; name = value?.name; } }
+        public GameObject gameObject { get => gameObject_; internal set => gameObject_ = value; }
+        public override string name { get => gameObject_?.name; set { if (gameObject_ != null) gameObject_.name = value; } }
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();

@@ -18,7 +18,7 @@ public class TrickController : MonoBehaviour
             data.trickPoint += point;
             Debug.Log("trick: " + LocalizationManager.instance.GetLocalizedValue(adlibChecker.GetName(trick)) + " +" + point);
             challengeManager.trickNameObserver.OnNext(trick);
-            challengeManager.trickPointObserver.OnNext(point);
+            challengeManager.trickPointObserver.OnNext(data.trickPoint); // チャレンジはこのゲームの合計を見る
         }
     }
 }

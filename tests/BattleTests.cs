@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Parade.Tests
+{
+    public class BattleTests
+    {
+        [Fact]
+        public void TheEnemyPlaysItsPatternAndARepeatOnTheBeatScoresThePointWithItsRates()
+        {
+            using var game = Play.StartBattle();
+            var checker = game.Get<BeatChecker>();
+            for (int f = 0; f < 1200 && checker.enemyBeats.Count < 2; f++) Engine.Step();
+            string enemy = game.Battle().enemyId;
+            game.Wait(0.1f);
+            Assert.Contains("sound: " + enemy + " kick", game.Events);
+            Assert.Contains("sound: " + enemy + " snare", game.Events);
+            Assert.Equal(new[] { "MarkerDown(Clone)", "MarkerUp(Clone)" }, game.Find<MarkerController>().GetComponentsInChildren<MoleController>().Select(m => m.name));
+            Assert.Equal(2, game.RepeatPattern());
+            Assert.Equal(1, game.Battle().pointCounter.Value);
+            Assert.Equal(new[] { 2, 0, 0 }, game.Battle().eachRate);
+            Assert.Equal("1", game.Find<ScreenController>().point.text);
+        }
+
+        [Fact]
+        public void RatesFollowHowCloseToTheBeatTheInputIs()
+        {
+            using var game = Play.StartBattle();
+            var checker = game.Get<BeatChecker>();
+            for (int f = 0; f < 1200 && checker.enemyBeats.Count < 2; f++) Engine.Step();
+            var beats = checker.enemyBeats.OrderBy(kv => kv.Key).ToList();
+            game.ActOnBeat(beats[0].Key, beats[0].Value, 0.45f);
+            game.Wait(0.05f);
+            game.ActOnBeat(beats[1].Key, beats[1].Value, -0.8f);
+            game.Wait(0.1f);
+            Assert.Equal(new[] { 0, 1, 1 }, game.Battle().eachRate);
+            Assert.Equal(1, game.Battle().pointCounter.Value);
+        }
+
+        [Fact]
+        public void AWrongMoveThenAMissedTurnBringTheUfoOverThePlayerAndEndTheGame()
+        {
+            using var game = Play.StartBattle();
+            var checker = game.Get<BeatChecker>();
+            var ufo = game.Find<UFOController>();
+            for (int f = 0; f < 1200 && checker.enemyBeats.Count < 2; f++) Engine.Step();
+            var first = checker.enemyBeats.OrderBy(kv => kv.Key).First();
+            game.ActOnBeat(first.Key, first.Value == 2 ? 8 : 2);
+            game.Wait(1.5f);
+            Assert.Equal(0, game.Battle().pointCounter.Value);
+            Assert.True(ufo.IsReachPlayer.Value);
+            Assert.False(ufo.IsOverPlayer.Value);
+            for (int f = 0; f < 1800 && checker.enemyBeats.Count == 0; f++) Engine.Step();
+            Random.InitState(1);
+            game.Wait(8);
+            Assert.True(ufo.IsOverPlayer.Value);
+            Assert.Equal(BattleState.GameOver, game.Battle().battleState.Value);
+            Assert.True(game.Shown("gameOver"));
+        }
+    }
+}
