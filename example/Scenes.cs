@@ -304,7 +304,9 @@ namespace Parade.Example
             result.eachPoints = new GameObject[3];
             result.eachMemberNum = new Text[3];
             result.eachCoinNum = Enumerable.Range(0, 3).Select(i => AdjustedText("eachCoinNum" + i, result.transform)).ToArray();
-            result.buttonCoinShop = ShopButton("buttonCoinShop", result.transform);
+            result.resultButtons = Panel("resultButtons", canvas.transform);
+            Place(result, result.resultButtons, "homeButton", "retryButton", "coinsButton", "rankingButton", "foldButton");
+            result.buttonCoinShop = ShopButton("buttonCoinShop", result.resultButtons.transform);
 
             setting.screenController = screen;
             setting.popupController = popup;

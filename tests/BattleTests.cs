@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -58,6 +59,32 @@ namespace Parade.Tests
             Assert.True(ufo.IsOverPlayer.Value);
             Assert.Equal(BattleState.GameOver, game.Battle().battleState.Value);
             Assert.True(game.Shown("gameOver"));
+        }
+    
+        [Fact]
+        public void AMissedCoinBeatIsMarkedAndOneActedOnGivesACoin()
+        {
+            using var game = Play.StartBattle();
+            var checker = game.Get<BeatChecker>();
+            int missed = 0;
+            checker.failCoinStream.Subscribe(_ => missed++);
+            for (int f = 0; f < 3600 && missed == 0; f++) Engine.Step();
+            game.Wait(GameManager.TimePer16Beat * 4 + 0.05f);
+            Assert.Contains(game.Find<MarkerController>().GetComponentsInChildren<MoleController>(), m => m.name.StartsWith("MarkerCoin") && m.GetComponent<Animator>().triggers.Contains("Ignore"));
+            int coinsBefore = game.Get<PointManager>().CoinOwned.Value;
+            for (int i = 0; i < 4 && game.Battle().coinCounter.Value == 0; i++) game.PlayTurns(1);
+            Assert.True(game.Battle().coinCounter.Value > 0);
+            Assert.Equal(coinsBefore + game.Battle().coinCounter.Value, game.Get<PointManager>().CoinOwned.Value);
+        }
+
+        [Fact]
+        public void WithTheCoinDoublerEachCoinCountsTwice()
+        {
+            using var game = Play.StartBattle(() => SaveData.SetList("purchasedShopItem", new List<string> { "coindoubler" }));
+            int coinsBefore = game.Get<PointManager>().CoinOwned.Value;
+            for (int i = 0; i < 4 && game.Battle().coinCounter.Value == 0; i++) game.PlayTurns(1);
+            Assert.Equal(2, game.Battle().coinCounter.Value);
+            Assert.Equal(coinsBefore + 2, game.Get<PointManager>().CoinOwned.Value);
         }
     }
 }

@@ -59,13 +59,18 @@ namespace Parade.Tests
             (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o);
         public static BattleData Battle(this Game game) => game.Get<BattleManager>().Field<BattleData>("battleData");
 
+        /// 拍 beat が今から何拍先か（曲の長さで折り返す）
+        public static float Ahead(int beat)
+        {
+            float now = (Time.time - GameManager.TimeOfFirstBeatCounter) / GameManager.TimePer16Beat;
+            return ((beat - now) % GameManager.BeatOfBGMLength + GameManager.BeatOfBGMLength * 1.5f) % GameManager.BeatOfBGMLength - GameManager.BeatOfBGMLength / 2f;
+        }
+
         /// 拍 beat の「ちょうど」まで待ち、入力が届くフレームを合わせて動く（move: 0 タップ、2/4/6/8 スワイプ）
         public static void ActOnBeat(this Game game, int beat, int move, float offset = 0)
         {
-            float now = (Time.time - GameManager.TimeOfFirstBeatCounter) / GameManager.TimePer16Beat;
-            float d = ((beat - now) % GameManager.BeatOfBGMLength + GameManager.BeatOfBGMLength * 1.5f) % GameManager.BeatOfBGMLength - GameManager.BeatOfBGMLength / 2f;
             int lag = move == 0 ? 1 : 2;
-            int frames = Mathf.RoundToInt((d + offset) * GameManager.TimePer16Beat / Engine.FrameStep) - lag;
+            int frames = Mathf.RoundToInt((Ahead(beat) + offset) * GameManager.TimePer16Beat / Engine.FrameStep) - lag;
             for (int i = 0; i < frames; i++) Engine.Step();
             game.Do(move == 0 ? "tap" : "swipe " + (move == 2 ? "down" : move == 8 ? "up" : move == 4 ? "left" : "right"));
         }
@@ -95,8 +100,8 @@ namespace Parade.Tests
             }
         }
 
-        /// 敵のパターンを拍どおりに返す。Easy はタップ。返した拍の数
-        public static int RepeatPattern(this Game game, int maxSeconds = 20)
+        /// 敵のパターンを拍どおりに返し、間のコインも取る。Easy はタップ。返した拍の数
+        public static int RepeatPattern(this Game game, int maxSeconds = 20, bool coins = true)
         {
             var checker = game.Get<BeatChecker>();
             bool easy = SaveData.GetInt("difficulty", 1) == 0;
@@ -104,10 +109,14 @@ namespace Parade.Tests
             for (int f = 0; f < maxSeconds * 60 && checker.enemyBeats.Count == 0; f++) Engine.Step();
             while (checker.enemyBeats.Count > 0)
             {
-                float now = (Time.time - GameManager.TimeOfFirstBeatCounter) / GameManager.TimePer16Beat;
-                var next = checker.enemyBeats.OrderBy(kv => ((kv.Key - now) % 128 + 192) % 128).First();
-                game.ActOnBeat(next.Key, easy ? 0 : next.Value);
-                hits++;
+                var next = checker.enemyBeats.OrderBy(kv => Ahead(kv.Key)).First();
+                var coin = checker.coinBeats.Where(c => coins && Ahead(c) > 0.5f && Ahead(c) < Ahead(next.Key) - 1.5f).OrderBy(Ahead).ToList();
+                if (coin.Count > 0) game.ActOnBeat(coin[0], easy ? 0 : 2);
+                else
+                {
+                    game.ActOnBeat(next.Key, easy ? 0 : next.Value);
+                    hits++;
+                }
                 Engine.Run(0.05f);
             }
             return hits;
