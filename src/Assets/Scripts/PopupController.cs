@@ -374,7 +374,7 @@ public class PopupController : MonoBehaviour {
 		loginPopups.GetComponent<Canvas>().enabled = false;
 		coinShopController.HideCoinShop ();
 		profileController.HideProfile ();
-		photoModeController.HideSharePhoto ();
+		if (photoModeController.photoScreenshot.GetComponent<Canvas>().enabled) photoModeController.HideSharePhoto ();
 		HideAppInfo ();
 	}
 }
