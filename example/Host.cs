@@ -68,11 +68,14 @@ namespace Parade.Example
             }
         }
 
-        /// NAME は名前か Parent/Child の道。同じ名前が見えていれば道で選ぶ
+        /// NAME は名前か Parent/Child の道。同じ名前が見えていれば道で選ぶか、NAME#n で n 番目（show の順）
         static string Click(string path)
         {
+            int nth = 0;
+            if (path.Contains('#') && int.TryParse(path.Substring(path.LastIndexOf('#') + 1), out nth)) path = path.Substring(0, path.LastIndexOf('#'));
             var matches = Engine.LiveObjects.Where(o => Matches(o, path)).ToList();
             var shown = matches.Where(o => Engine.IsShown(o)).ToList();
+            if (nth > 0) shown = shown.Skip(nth - 1).Take(1).ToList();
             if (shown.Count > 1) shown = shown.Where(o => o.GetComponent<Selectable>() == null || o.GetComponent<Selectable>().interactable).ToList();
             if (shown.Count > 1) return "which one? " + string.Join(", ", shown.Select(Engine.PathOf)) + "\n";
             if (shown.Count == 1) return Engine.Click(shown[0]) ? "" : "(" + path + " does not respond)\n";

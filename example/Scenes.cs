@@ -260,7 +260,8 @@ namespace Parade.Example
             screen.point = Panel("point", screen.transform).AddComponent<Text>();
             screen.fps = Panel("debug", screen.transform).AddComponent<Text>();
             screen.homeUI = Panel("homeUI", screen.transform);
-            Place(screen, screen.homeUI, "startButton", "memberButton", "landscapeButton", "buttonSetting", "profileButton", "cameraButton", "difficultyButton", "difficultyText", "topPoint", "timeBonus");
+            Place(screen, screen.homeUI, "startButton", "memberButton", "landscapeButton", "buttonSetting", "profileButton", "cameraButton", "difficultyButton", "difficultyText", "topPoint");
+            screen.timeBonus = Ui("timeBonus", screen.transform);
             Place(screen, screen.timeBonus, "earnByAdButton");
             screen.pause = Panel("pause", screen.transform);
             Place(screen, screen.pause, "continueButton", "retryButton", "homeButton");

@@ -155,7 +155,7 @@ public class GameManager : MonoBehaviour
 		ChangeStageIfNeeded();
       
       	if(SaveData.GetInt("isTutorialDone", 0) != 0)
-          StartGame();
+          StartGameOrLoginBonus();
       
       	if(SaveData.GetInt("isTutorialDone", 0) == 0)
         	StartCoroutine(ShowSelectCharacter());
@@ -176,6 +176,15 @@ public class GameManager : MonoBehaviour
       	
         yield return new WaitForSeconds(1f);
       	screenController.SetActiveTutorialButton(true);
+	}
+	
+	// 戻ってきたプレイヤー: ログインボーナスがあれば先に見せる（ポップアップのボタンが StartGame へ進む）
+	void StartGameOrLoginBonus()
+	{
+		if(GetComponent<PointManager>().GetLoginBonus() > 0)
+			popupController.ShowLoginPopup();
+		else
+			StartGame();
 	}
 	
 	public void StartGame()
@@ -207,7 +216,7 @@ public class GameManager : MonoBehaviour
 					
 					if(gameState.Value == GameState.Idle){
 						popupController.RemoveAllPopup();
-						StartGame();
+						StartGameOrLoginBonus();
 					}
 					ChangeStageIfNeeded();
 				}

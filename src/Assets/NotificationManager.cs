@@ -42,6 +42,7 @@ public class NotificationManager : MonoBehaviour
 				if(Camera.main.GetComponent<TimeManager>() != null && !SaveData.ContainsKey("lastBonusTime")){
 					Camera.main.GetComponent<TimeManager>().SaveLastBonusTime();
 				}
+				SetPushLoginBonus();
 			}else{
 				CancelAllLocalNotifications();
 			}

@@ -72,7 +72,7 @@ public class MenuViewController : MonoBehaviour
 		}
 		LandscapeBoxController landscapeBoxController = GetComponentInChildren<LandscapeBoxController>();
 		if(landscapeBoxController != null) {
-			landscapeBoxController.DrawList();
+			StartCoroutine(landscapeBoxController.DrawList());
 		}
 		TapTab(0);
 	}

@@ -121,8 +121,8 @@ public class TouchManager : MonoBehaviour
         {
             swipeStream.OnNext(direction);
             cameraController.cameraInteractiveStream.OnNext(direction);
-            recordManager.animalBeatStream.OnNext(direction);
         }
+        recordManager.animalBeatStream.OnNext(direction);
 
     }
     void SwipeHorizontal(int direction)

@@ -909,6 +909,7 @@ public class BattleManager : MonoBehaviour
                 //　新規キャラをゲット
                 AnalyticsEvent.AchievementUnlocked("Get " + battleData.enemyId);
                 GetIsTemporaryAndUpdateData();
+                popupController.ShowSnackbarGetMember(battleData.enemyId);
 
                 popupController.ShowTakePicture(battleData.enemyId);
                 cameraController.ShowPaperParticleFX();
