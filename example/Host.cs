@@ -1,5 +1,6 @@
 // 打ち込まれた命令を Unity の入力に変え、画面に見えるものを書き出す
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -68,24 +69,31 @@ namespace Parade.Example
             }
         }
 
-        /// NAME は名前か Parent/Child の道。同じ名前が見えていれば道で選ぶか、NAME#n で n 番目（show の順）
+        /// NAME は名前か Parent/Child の道（Child は Parent の下のどこか）。同じ名前が並ぶところは Name#n で n 番目（show の番号）
         static string Click(string path)
         {
-            int nth = 0;
-            if (path.Contains('#') && int.TryParse(path.Substring(path.LastIndexOf('#') + 1), out nth)) path = path.Substring(0, path.LastIndexOf('#'));
-            var matches = Engine.LiveObjects.Where(o => Matches(o, path)).ToList();
-            var shown = matches.Where(o => Engine.IsShown(o)).ToList();
-            if (nth > 0) shown = shown.Skip(nth - 1).Take(1).ToList();
+            var shown = Resolve(path).Where(Engine.IsShown).ToList();
             if (shown.Count > 1) shown = shown.Where(o => o.GetComponent<Selectable>() == null || o.GetComponent<Selectable>().interactable).ToList();
             if (shown.Count > 1) return "which one? " + string.Join(", ", shown.Select(Engine.PathOf)) + "\n";
             if (shown.Count == 1) return Engine.Click(shown[0]) ? "" : "(" + path + " does not respond)\n";
-            return matches.Count == 0 ? "no " + path + "\n" : "(" + path + " is not shown)\n";
+            return Resolve(path).Count == 0 ? "no " + path + "\n" : "(" + path + " is not shown)\n";
         }
-        static bool Matches(GameObject o, string path)
+        static List<GameObject> Resolve(string path)
         {
-            string full = "/" + Engine.PathOf(o).Replace("(Clone)", "");
-            return full.EndsWith("/" + path);
+            List<GameObject> found = null;
+            foreach (var segment in path.Split('/'))
+            {
+                int nth = 0;
+                string name = segment;
+                if (segment.Contains('#') && int.TryParse(segment.Substring(segment.LastIndexOf('#') + 1), out nth)) name = segment.Substring(0, segment.LastIndexOf('#'));
+                var candidates = (found == null ? Engine.LiveObjects : found.SelectMany(o => o.GetComponentsInChildren<Transform>().Skip(1).Select(t => t.gameObject)))
+                    .Where(o => Clean(o.name) == name);
+                if (nth > 0) candidates = candidates.Where(Engine.IsShown).Skip(nth - 1).Take(1);
+                found = candidates.Distinct().ToList();
+            }
+            return found;
         }
+        static string Clean(string name) => name.Replace("(Clone)", "");
 
         /// 見えている画面: パネル、文字、プレイヤー、パレード、コイン
         public static string Describe()
@@ -105,9 +113,21 @@ namespace Parade.Example
             if (moles.Any()) sb.AppendLine("markers: " + string.Join(", ", moles));
             var panels = Engine.LiveObjects.Where(o => o.GetComponents<Canvas>().Any(c => c.enabled) && Engine.IsShown(o) && o.transform.parent != null && o.name != "Screen" && o.name != "HUD");
             sb.AppendLine("shown: " + string.Join(", ", panels.Select(o => o.name)));
-            foreach (var text in Engine.LiveObjects.SelectMany(o => o.GetComponents<Text>()).Where(t => !string.IsNullOrEmpty(t.text) && Engine.IsShown(t.gameObject)))
-                sb.AppendLine("  " + Engine.PathOf(text.gameObject).Replace("Canvas/", "") + ": " + text.text.Replace("\n", " "));
+            // 文字: リストの行（複製）は一行にまとめ、click の Name#n の番号をつける
+            var texts = Engine.LiveObjects.SelectMany(o => o.GetComponents<Text>()).Where(t => !string.IsNullOrEmpty(t.text) && Engine.IsShown(t.gameObject));
+            var rows = new Dictionary<string, int>();
+            foreach (var group in texts.GroupBy(t => Row(t.transform)?.gameObject ?? t.gameObject))
+            {
+                string path = Clean(Engine.PathOf(group.Key)).Replace("Canvas/", "");
+                if (group.Key.name.EndsWith("(Clone)"))
+                {
+                    rows[path] = rows.TryGetValue(path, out var n) ? n + 1 : 1;
+                    path += "#" + rows[path];
+                }
+                sb.AppendLine("  " + path + ": " + string.Join(" | ", group.Select(t => t.text.Replace("\n", " "))));
+            }
             return sb.ToString();
         }
+        static Transform Row(Transform t) => t == null ? null : t.name.EndsWith("(Clone)") ? t : Row(t.parent);
     }
 }

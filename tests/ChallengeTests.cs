@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Parade.Tests
+{
+    public class ChallengeTests
+    {
+        [Fact]
+        public void TheLevelsTasksShowAtBattleStartAndAClearedOneIsMarkedAndSaved()
+        {
+            using var game = Play.StartBattle();
+            game.Wait(0.5f);
+            var panel = game.Find<ChallengeController>();
+            Assert.True(game.Shown("Challenge"));
+            Assert.Equal(new[] { "Get 3 members in a game", "Get a coin", "Finish the tutorial" }, panel.taskTexts.Select(t => t.text));
+            for (int i = 0; i < 5 && game.Battle().coinCounter.Value == 0; i++) game.PlayTurns(1);
+            Assert.True(SaveData.GetList("clearedTasks", new List<bool>())[1]);
+            Assert.True(panel.clearedIcons[1].GetComponent<Canvas>().enabled);
+        }
+
+        [Fact]
+        public void ClearingAllThreeShowsClearAllAndRaisesTheLevel()
+        {
+            using var game = Play.StartBattle(() => SaveData.SetList("clearedTasks", new List<bool> { false, true, true }));
+            for (int i = 0; i < 8 && game.Battle().pointCounter.Value < 3; i++) game.PlayTurns(1);
+            Assert.True(game.Get<ChallengeManager>().CheckAllCleared());
+            game.Do("wait 1\nclick pauseButton\nwait 0.5\nclick pause/homeButton\nwait 2");
+            Assert.Equal(1, SaveData.GetInt("playerLevel"));
+            Assert.Equal("Lv.2", game.Find<ChallengeController>().levelText.text);
+            Assert.Equal("Get 10 members in a game", game.Find<ChallengeController>().taskTexts[0].text);
+            Assert.Equal(new[] { false, false, false }, SaveData.GetList("clearedTasks", new List<bool>()));
+            game.Do("click nextButton\nwait 1");
+            Assert.Equal(GameState.Idle, game.Get<GameManager>().gameState.Value);
+        }
+
+        [Fact]
+        public void TheProfileListsTheTasksWithClearedOnesStruckThrough()
+        {
+            using var game = new Game(() => { Game.TutorialDone(); SaveData.SetList("clearedTasks", new List<bool> { true, false, false }); });
+            game.Do("wait 2.5\nclick profileButton\nwait 1");
+            var labels = game.Find<ProfileController>().taskLabels;
+            Assert.Equal("Get 3 members in a game", labels[0].text);
+            Assert.Equal("ClearedLine(Clone)", labels[0].transform.GetChild(0).name);
+            Assert.Equal(0.5f, labels[0].GetComponent<CanvasGroup>().alpha);
+            Assert.Equal(0, labels[1].transform.childCount);
+            Assert.Equal(1f, labels[1].GetComponent<CanvasGroup>().alpha);
+        }
+    }
+}
