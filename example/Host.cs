@@ -46,8 +46,8 @@ namespace Parade.Example
                     Engine.Run(3 * Engine.FrameStep);
                     return "";
                 case "click":
-                    if (words.Length < 2) return "click NAME\n";
-                    var result = Click(words[1]);
+                    if (words.Length < 2) return "click NAME [VALUE]\n";
+                    var result = Click(words[1], words.Length > 2 ? words[2] : null);
                     Engine.Step();
                     return result;
                 case "back":
@@ -70,9 +70,12 @@ namespace Parade.Example
         }
 
         /// NAME は名前か Parent/Child の道（Child は Parent の下のどこか）。同じ名前が並ぶところは Name#n で n 番目（show の番号）
-        static string Click(string path)
+        static string Click(string path, string value)
         {
             var shown = Resolve(path).Where(Engine.IsShown).ToList();
+            // スライダーはその位置 (0〜1) を、ドロップダウンはその番号の項目を押す
+            if (value != null && shown.Count == 1 && shown[0].GetComponent<Slider>() is Slider slider) { slider.value = float.Parse(value, CultureInfo.InvariantCulture); return ""; }
+            if (value != null && shown.Count == 1 && shown[0].GetComponent<Dropdown>() is Dropdown dropdown) { dropdown.value = int.Parse(value); return ""; }
             if (shown.Count > 1) shown = shown.Where(o => o.GetComponent<Selectable>() == null || o.GetComponent<Selectable>().interactable).ToList();
             if (shown.Count > 1) return "which one? " + string.Join(", ", shown.Select(Engine.PathOf)) + "\n";
             if (shown.Count == 1) return Engine.Click(shown[0]) ? "" : "(" + path + " does not respond)\n";

@@ -263,6 +263,7 @@ namespace Parade.Example
             Place(screen, screen.homeUI, "startButton", "memberButton", "landscapeButton", "buttonSetting", "profileButton", "cameraButton", "difficultyButton", "difficultyText", "topPoint");
             screen.timeBonus = Ui("timeBonus", screen.transform);
             Place(screen, screen.timeBonus, "earnByAdButton");
+            cameraController.cameraButton = screen.cameraButton;
             screen.pause = Panel("pause", screen.transform);
             Place(screen, screen.pause, "continueButton", "retryButton", "homeButton");
             screen.gameOver = Panel("gameOver", screen.transform);

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Parade.Tests
+{
+    public class ShopTests
+    {
+        [Fact]
+        public void TheDoublerPurchaseIsAnsweredUnpaidAndGrantsNothing()
+        {
+            using var game = Play.StartBattle();
+            for (int f = 0; f < 3600 && !game.Shown("gameOver") && !game.Shown("Result"); f++) Engine.Step();
+            game.Do("click gameoverEndButton\nwait 2\nclick buttonCoinShop\nwait 1");
+            Assert.Equal("$0.99", game.Find<CoinShopController>().doublerCost.text);
+            int coins = game.Get<PointManager>().CoinOwned.Value;
+            game.Do("click buyDoublerButton\nwait 1.5");
+            Assert.Contains("store: unpaid coindoubler", game.Events);
+            Assert.DoesNotContain("coindoubler", SaveData.GetList("purchasedShopItem", new List<string>()));
+            Assert.Equal(coins, game.Get<PointManager>().CoinOwned.Value);
+            Assert.False(game.Shown("CoinShop"));
+        }
+
+        [Fact]
+        public void EarnByAdGivesAThousandCoinsThenWaitsAnHour()
+        {
+            using var game = new Game(Game.TutorialDone);
+            game.Do("wait 2.5\nclick memberButton\nwait 1.5\nclick earnByAdButton\nwait 4");
+            Assert.Equal(2000, game.Get<PointManager>().CoinOwned.Value);
+            var wait = game.Get<TimeManager>().GetTimeToGetCoinAd();
+            Assert.InRange(wait.TotalMinutes, 59, 60);
+        }
+    }
+}
