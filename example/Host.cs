@@ -74,9 +74,9 @@ namespace Parade.Example
         {
             var shown = Resolve(path).Where(Engine.IsShown).ToList();
             // スライダーはその位置 (0〜1) を、ドロップダウンはその番号の項目を押す
-            if (value != null && shown.Count == 1 && shown[0].GetComponent<Slider>() is Slider slider) { slider.value = float.Parse(value, CultureInfo.InvariantCulture); return ""; }
-            if (value != null && shown.Count == 1 && shown[0].GetComponent<Dropdown>() is Dropdown dropdown) { dropdown.value = int.Parse(value); return ""; }
-            if (shown.Count > 1) shown = shown.Where(o => o.GetComponent<Selectable>() == null || o.GetComponent<Selectable>().interactable).ToList();
+            if (value != null && shown.Count == 1 && shown[0].GetComponents<Slider>().FirstOrDefault() is Slider slider) { slider.value = float.Parse(value, CultureInfo.InvariantCulture); return ""; }
+            if (value != null && shown.Count == 1 && shown[0].GetComponents<Dropdown>().FirstOrDefault() is Dropdown dropdown) { dropdown.value = int.Parse(value); return ""; }
+            if (shown.Count > 1) shown = shown.Where(o => o.GetComponents<Selectable>().All(c => c.interactable)).ToList();
             if (shown.Count > 1) return "which one? " + string.Join(", ", shown.Select(Engine.PathOf)) + "\n";
             if (shown.Count == 1) return Engine.Click(shown[0]) ? "" : "(" + path + " does not respond)\n";
             return Resolve(path).Count == 0 ? "no " + path + "\n" : "(" + path + " is not shown)\n";

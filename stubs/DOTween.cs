@@ -79,8 +79,17 @@ namespace DG.Tweening
             }
             return finished;
         }
-        internal static void Call(TweenCallback c) { if (c != null) Engine_Guard(() => c()); }
-        internal static void Engine_Guard(Action a) { try { a(); } catch (Exception e) { UnityEngine.Engine.LogException(e); } }
+        internal void Call(TweenCallback c) { if (c != null) Engine_Guard(() => c()); }
+        /// DOTween の safe mode: tween の中の例外（消えた相手など）は警告にして、その tween を止める
+        internal void Engine_Guard(Action a)
+        {
+            try { a(); }
+            catch (Exception e)
+            {
+                killed = true;
+                UnityEngine.Debug.LogWarning("DOTween safe mode: tween killed after " + e.GetType().Name + ": " + e.Message);
+            }
+        }
         internal bool TargetGone => target is UnityEngine.Object o && !o;
     }
 
