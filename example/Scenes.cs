@@ -41,7 +41,7 @@ namespace Parade.Example
 
             var localization = new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
             foreach (var lang in languages)
-                typeof(LocalizationManager).GetField("filename" + lang).SetValue(localization, "localize" + lang + ".json");
+                Set(localization, "filename" + lang, "localize" + lang + ".json");
 
             new GameObject("NotificationManager").AddComponent<NotificationManager>();
         }
@@ -103,15 +103,11 @@ namespace Parade.Example
             loopAnimationController.animationNamePark = LoopNames(2);
 
             var markerController = new GameObject("Markers").AddComponent<MarkerController>();
-            markerController.markerDown = Prefab(Mole("MarkerDown"));
-            markerController.markerUp = Prefab(Mole("MarkerUp"));
-            markerController.markerTurn = Prefab(Mole("MarkerTurn"));
-            markerController.markerCoin = Prefab(Mole("MarkerCoin"));
-            markerController.markerTap = Prefab(Mole("MarkerTap"));
-            markerController.tulipDown = Prefab(new GameObject("TulipDown", typeof(Animator)));
-            markerController.tulipUp = Prefab(new GameObject("TulipUp", typeof(Animator)));
-            markerController.tulipTurn = Prefab(new GameObject("TulipTurn", typeof(Animator)));
-            markerController.tulipTap = Prefab(new GameObject("TulipTap", typeof(Animator)));
+            foreach (var move in new[] { "Down", "Up", "Turn", "Coin", "Tap" })
+            {
+                Set(markerController, "marker" + move, Prefab(Mole("Marker" + move)));
+                if (move != "Coin") Set(markerController, "tulip" + move, Prefab(new GameObject("Tulip" + move, typeof(Animator))));
+            }
 
             var obstacleController = new GameObject("Obstacles").AddComponent<ObstacleController>();
             obstacleController.ufo = new GameObject("UFO", typeof(UFOController));
@@ -158,27 +154,18 @@ namespace Parade.Example
             resourceManager.nameMembers = resourceManager.idMembers.Select(id => "M_" + id.ToUpper()).ToArray();
             resourceManager.prefabMembers = resourceManager.idMembers.Select(id => animalPrefabs[id]).ToArray();
             resourceManager.spriteMembers = resourceManager.idMembers.Select(Art).ToArray();
-            resourceManager.idBuildingsCity = idBuildings[0];
-            resourceManager.idBuildingsKitchen = idBuildings[1];
-            resourceManager.idBuildingsPark = idBuildings[2];
-            resourceManager.nameBuildingsCity = Keys("B_", idBuildings[0]);
-            resourceManager.nameBuildingsKitchen = Keys("B_", idBuildings[1]);
-            resourceManager.nameBuildingsPark = Keys("B_", idBuildings[2]);
-            resourceManager.prefabBuildingsCity = buildingPrefabs[0];
-            resourceManager.prefabBuildingsKitchen = buildingPrefabs[1];
-            resourceManager.prefabBuildingsPark = buildingPrefabs[2];
-            resourceManager.spriteBuildingsCity = idBuildings[0].Select(Art).ToArray();
-            resourceManager.spriteBuildingsKitchen = idBuildings[1].Select(Art).ToArray();
-            resourceManager.spriteBuildingsPark = idBuildings[2].Select(Art).ToArray();
-            resourceManager.idInstrumentsCity = idInstruments[0];
-            resourceManager.idInstrumentsKitchen = idInstruments[1];
-            resourceManager.idInstrumentsPark = idInstruments[2];
-            resourceManager.nameInstrumentsCity = Keys("I_", idInstruments[0]);
-            resourceManager.nameInstrumentsKitchen = Keys("I_", idInstruments[1]);
-            resourceManager.nameInstrumentsPark = Keys("I_", idInstruments[2]);
-            resourceManager.clipInstrumentsCity = InstrumentClips(idInstruments[0]);
-            resourceManager.clipInstrumentsKitchen = InstrumentClips(idInstruments[1]);
-            resourceManager.clipInstrumentsPark = InstrumentClips(idInstruments[2]);
+            // ステージごとの建物と楽器（City, Kitchen, Park）
+            for (int i = 0; i < 3; i++)
+            {
+                string stage = new[] { "City", "Kitchen", "Park" }[i];
+                Set(resourceManager, "idBuildings" + stage, idBuildings[i]);
+                Set(resourceManager, "nameBuildings" + stage, Keys("B_", idBuildings[i]));
+                Set(resourceManager, "prefabBuildings" + stage, buildingPrefabs[i]);
+                Set(resourceManager, "spriteBuildings" + stage, idBuildings[i].Select(Art).ToArray());
+                Set(resourceManager, "idInstruments" + stage, idInstruments[i]);
+                Set(resourceManager, "nameInstruments" + stage, Keys("I_", idInstruments[i]));
+                Set(resourceManager, "clipInstruments" + stage, idInstruments[i].SelectMany(id => new[] { Clip(id + "1"), Clip(id + "2") }).ToArray());
+            }
             resourceManager.nameStage = stages.Select(s => "STAGE_" + s).ToArray();
             resourceManager.descriptionStage = stages.Select(s => "STAGE_" + s + "_DESCRIPTION").ToArray();
             resourceManager.spriteStages = stages.Select(Art).ToArray();
@@ -302,7 +289,7 @@ namespace Parade.Example
             result.screenController = screen;
             result.coinShopController = coinShop;
             foreach (var name in new[] { "membersNum", "coinsNum", "coinGotCoinNum", "trickCoinNum", "ownedCoinBottomBar" })
-                typeof(ResultController).GetField(name).SetValue(result, AdjustedText(name, result.transform));
+                Set(result, name, AdjustedText(name, result.transform));
             result.eachPoints = new GameObject[3];
             result.eachMemberNum = new Text[3];
             result.eachCoinNum = Enumerable.Range(0, 3).Select(i => AdjustedText("eachCoinNum" + i, result.transform)).ToArray();
@@ -379,7 +366,7 @@ namespace Parade.Example
         static AudioClip Clip(string name) => new AudioClip { name = name };
         static string[] Keys(string prefix, string[] ids) => ids.Select(id => prefix + id.ToUpper()).ToArray();
         static string[] LoopNames(int stage) => Enumerable.Range(0, 5).Select(i => "LOOP_" + stages[stage] + "_" + i).ToArray();
-        static AudioClip[] InstrumentClips(string[] ids) => ids.SelectMany(id => new[] { Clip(id + "1"), Clip(id + "2") }).ToArray();
+        static void Set(Component owner, string field, object value) => owner.GetType().GetField(field).SetValue(owner, value);
 
         static GameObject Ui(string name, Transform parent) => Engine.UIObject(name, parent);
         static T Ui<T>(string name, Transform parent) where T : Component => Ui(name, parent).AddComponent<T>();
