@@ -69,6 +69,13 @@ namespace Parade.Tests
                 game.Get<PointManager>().CoinOwned.Value = 10;
                 game.Do("click buttonUseCloudData\nwait 4");
                 Assert.Equal(4321, game.Get<PointManager>().CoinOwned.Value);
+
+                // 次の起動: 黙ってサインインし、クラウドのデータを使う
+                game.Get<PointManager>().CoinOwned.Value = 10;
+                SaveData.Save();
+                using var next = new Game(copyFrom: game.DataPath);
+                next.Wait(2.5f);
+                Assert.Equal(4321, next.Get<PointManager>().CoinOwned.Value);
             }
         }
     
