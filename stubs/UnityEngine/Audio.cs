@@ -18,21 +18,19 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1, pitch = 1, spatialBlend;
-        public bool loop, playOnAwake, mute;
+        public float volume = 1;
+        public bool loop;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
         double playAt = -1, startedAt = -1;
         public bool isPlaying => startedAt >= 0 && (loop || clip == null || Engine.time < startedAt + clip.length);
         public void Play() { playAt = -1; Played(clip); startedAt = Engine.time; }
         public void PlayScheduled(double time) { playAt = time; if (time <= Engine.time) Play(); }
         public void PlayOneShot(AudioClip c) => Played(c);
-        public void PlayOneShot(AudioClip c, float volumeScale) => Played(c);
         public void Stop() { playAt = -1; startedAt = -1; }
-        public void SetScheduledEndTime(double time) { }
         void Update() { if (playAt >= 0 && Engine.time >= playAt) Play(); }
         void Played(AudioClip c)
         {
-            if (c != null && volume > 0 && !mute) Engine.Record("sound: " + c.name + (volume < 1 ? " (vol " + volume.ToString("0.##") + ")" : ""));
+            if (c != null && volume > 0) Engine.Record("sound: " + c.name + (volume < 1 ? " (vol " + volume.ToString("0.##") + ")" : ""));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace UnityEngine
             }
         }
         public bool orthographic = true;
-        public float orthographicSize = 5, fieldOfView = 60;
+        public float orthographicSize = 5;
         /// 単純な正射影: カメラ前方の平面へ
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
@@ -36,9 +36,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        [NonSerialized] Material material_;
-        public Material sharedMaterial;
-        public Material material { get => material_ ?? (material_ = sharedMaterial != null ? new Material(sharedMaterial) : new Material()); set => material_ = value; }
+        public Material material = new Material();
         /// メッシュの大きさ × 拡大率
         public Bounds bounds
         {
@@ -55,11 +53,9 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         public int positionCount;
-        public float startWidth, endWidth, widthMultiplier = 1;
-        public bool loop, useWorldSpace;
+        public float startWidth, endWidth;
         public Vector3[] positions = new Vector3[0];
         public void SetPosition(int i, Vector3 p) { if (positions.Length <= i) Array.Resize(ref positions, i + 1); positions[i] = p; }
-        public void SetPositions(Vector3[] p) { positions = p; }
     }
     public class MeshFilter : Component
     {
@@ -74,8 +70,6 @@ namespace UnityEngine
     public class Material : Object
     {
         public Color color = Color.white;
-        public Material() { }
-        public Material(Material source) { name = source?.name; if (source != null) color = source.color; }
     }
     public class Font : Object { }
     public class Texture : Object
@@ -87,10 +81,8 @@ namespace UnityEngine
     {
         public Texture2D() { }
         public Texture2D(int width, int height) { this.width = Math.Max(1, width); this.height = Math.Max(1, height); }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         /// 画面は描かれないので、読み込んだ部分は白紙のまま
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
         public void Apply() { }
         /// 白紙 (RGBA 透明) の本物の PNG
         public byte[] EncodeToPNG()
@@ -127,7 +119,6 @@ namespace UnityEngine
             return c ^ 0xffffffff;
         }
     }
-    public enum TextureFormat { RGB24, RGBA32 }
     public class Sprite : Object
     {
         public Texture2D texture;
@@ -135,7 +126,6 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = "sprite" };
     }
     public class Skybox : Behaviour { public Material material; }
-    public class Light : Behaviour { public float intensity = 1; }
 
     public class Animator : Behaviour
     {
@@ -145,14 +135,11 @@ namespace UnityEngine
         public static int StringToHash(string name) { int h = name.GetHashCode(StringComparison.Ordinal); names[h] = name; return h; }
         public void SetTrigger(int id) => SetTrigger(names.TryGetValue(id, out var n) ? n : id.ToString());
         public void SetTrigger(string name) { triggers.Add(name); }
-        public void SetBool(string name, bool value) { triggers.Add(name + "=" + value); }
-        public void Play(string state) { triggers.Add(state); }
     }
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public int played;
+        public void Play() { played++; }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public static float time => (float)Engine.time;
         public static float deltaTime => Engine.FrameStep;
-        public static float unscaledDeltaTime => Engine.FrameStep;
         public static int frameCount => Engine.frameCount;
     }
 
@@ -27,7 +26,7 @@ namespace UnityEngine
         public Vector2 position, deltaPosition;
         public TouchPhase phase;
     }
-    public enum KeyCode { None, Escape, Space, Return }
+    public enum KeyCode { None, Escape }
 
     public static class Input
     {
@@ -35,7 +34,6 @@ namespace UnityEngine
         internal static KeyCode key;
         public static Touch[] touches => current;
         public static int touchCount => current.Length;
-        public static Touch GetTouch(int i) => current[i];
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetKeyDown(KeyCode k) => key == k;
     }
@@ -46,16 +44,13 @@ namespace UnityEngine
     }
 
     public enum SystemLanguage { Afrikaans, Chinese, English, French, German, Italian, Japanese, Korean, Portuguese, Russian, Spanish, Thai, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
-    public enum RuntimePlatform { Android, IPhonePlayer }
 
     public static class Application
     {
         public static string persistentDataPath { get; internal set; } = Path.GetTempPath();
         public static string dataPath = Path.Combine(AppContext.BaseDirectory, "Assets");
         public static SystemLanguage systemLanguage = SystemLanguage.English;
-        public static RuntimePlatform platform = RuntimePlatform.Android;
         public static int targetFrameRate;
-        public static string version = "1.0";
         public static string identifier = "com.example.parade";
         public static void OpenURL(string url) => Engine.Record("OpenURL: " + url);
         public static void Quit() { Engine.Record("Application.Quit"); Engine.QuitRequested = true; }
@@ -73,7 +68,6 @@ namespace UnityEngine
         public static void Log(object m) => Engine.Record("Log: " + m);
         public static void LogWarning(object m) => Engine.Record("Warning: " + m);
         public static void LogError(object m) { Engine.Errors++; Engine.Record("Error: " + m); }
-        public static void LogException(Exception e) => Engine.LogException(e);
     }
 
     public static class PlayerPrefs
@@ -149,7 +143,7 @@ namespace UnityEngine
         public static Object Load(string path)
         {
             if (!loaded.TryGetValue(path, out var o) || o.destroyed)
-                loaded[path] = o = Engine.MakePrefab(new GameObject(path.Split('/').Last()));
+                loaded[path] = o = Engine.MakePrefab(new GameObject(path));
             return o;
         }
     }

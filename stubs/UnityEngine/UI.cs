@@ -47,12 +47,9 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position, delta;
-        public GameObject pointerPress;
     }
     public interface IEventSystemHandler { }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 
     public class EventSystem : UIBehaviour
     {
@@ -64,7 +61,7 @@ namespace UnityEngine.EventSystems
     }
     public class PhysicsRaycaster : MonoBehaviour { }
 
-    public enum EventTriggerType { PointerClick, PointerDown, PointerUp }
+    public enum EventTriggerType { PointerClick }
     /// シーンでつながれる 3D オブジェクトのタップ
     public class EventTrigger : MonoBehaviour, IPointerClickHandler
     {
@@ -86,9 +83,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
-        public Material material;
-        public RectTransform rectTransform => GetComponent<RectTransform>() ?? gameObject.AddComponent<RectTransform>();
     }
     public class MaskableGraphic : Graphic { }
     public class Text : MaskableGraphic
@@ -97,24 +91,19 @@ namespace UnityEngine.UI
         public Font font;
         public int fontSize = 14;
         public float lineSpacing = 1;
-        public TextAnchor alignment;
         /// 描画はないので、文字数から見積もる
         public float preferredWidth => (text ?? "").Length * fontSize * 0.6f;
         public float preferredHeight => fontSize * 1.2f * (1 + (text ?? "").Count(ch => ch == '\n'));
     }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
         public float fillAmount = 1;
-        public bool preserveAspect;
     }
-    public class RawImage : MaskableGraphic { public Texture texture; }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
+    public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
     }
@@ -142,10 +131,8 @@ namespace UnityEngine.UI
     public class Dropdown : Selectable
     {
         public class DropdownEvent : UnityEvent<int> { }
-        public class OptionData { public string text; public OptionData(string t) { text = t; } }
         [NonSerialized] DropdownEvent onValueChanged_ = new DropdownEvent();
         public DropdownEvent onValueChanged { get => onValueChanged_ ?? (onValueChanged_ = new DropdownEvent()); set => onValueChanged_ = value; }
-        [NonSerialized] public List<OptionData> options = new List<OptionData>();
         [SerializeField] int value_;
         public int value
         {
@@ -156,21 +143,17 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public bool horizontal = true, vertical = true;
-        public float horizontalNormalizedPosition, verticalNormalizedPosition;
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
         public virtual void StopMovement() { }
     }
     public class Canvas : Behaviour
     {
-        public int sortingOrder;
         public Camera worldCamera;
     }
     public class CanvasGroup : Component
     {
         public float alpha = 1;
-        public bool interactable = true, blocksRaycasts = true;
     }
     public class CanvasScaler : UIBehaviour
     {
@@ -179,7 +162,6 @@ namespace UnityEngine.UI
     public class LayoutGroup : UIBehaviour
     {
         public RectOffset padding = new RectOffset();
-        public TextAnchor childAlignment;
     }
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
@@ -196,8 +178,6 @@ namespace UnityEngine
     public class RectOffset
     {
         public int left, right, top, bottom;
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     }
 
     public static class RectTransformUtility
