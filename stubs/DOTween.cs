@@ -52,7 +52,6 @@ namespace DG.Tweening
         internal TweenCallback onStart, onUpdate, onComplete;
         internal bool started, finished, killed;
         internal Sequence owner;
-        public bool IsActive() => !killed && !finished;
         internal abstract void Begin();
         internal abstract void Apply(float easedT);
         internal virtual float Length => delay + duration;
@@ -209,7 +208,6 @@ namespace DG.Tweening
             return t;
         }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
-        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }

@@ -15,12 +15,9 @@ namespace UniRx
         public override string ToString() => "()";
     }
 
-    public interface ISubject<T> : IObserver<T>, IObservable<T> { }
-
-    public sealed class Subject<T> : ISubject<T>, IDisposable
+    public sealed class Subject<T> : IObserver<T>, IObservable<T>, IDisposable
     {
         readonly System.Reactive.Subjects.Subject<T> inner = new System.Reactive.Subjects.Subject<T>();
-        public bool HasObservers => inner.HasObservers;
         public void OnNext(T value) => inner.OnNext(value);
         public void OnError(Exception error) => inner.OnError(error);
         public void OnCompleted() => inner.OnCompleted();
@@ -45,7 +42,6 @@ namespace UniRx
                 changed.OnNext(value);
             }
         }
-        public void SetValueAndForceNotify(T v) { value = v; changed.OnNext(v); }
         public IDisposable Subscribe(IObserver<T> observer)
         {
             observer.OnNext(value);
@@ -94,10 +90,7 @@ namespace UniRx
 
     public static class ObservableExtensions
     {
-        public static IDisposable Subscribe<T>(this IObservable<T> source) => System.ObservableExtensions.Subscribe(source);
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => System.ObservableExtensions.Subscribe(source, onNext, onError);
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) => System.ObservableExtensions.Subscribe(source, onNext, onError, onCompleted);
 
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.Where(source, predicate);
         public static IObservable<R> Select<T, R>(this IObservable<T> source, Func<T, R> selector) => Rx.Select(source, selector);
@@ -106,7 +99,6 @@ namespace UniRx
         public static IObservable<T> Repeat<T>(this IObservable<T> source) => Rx.Repeat(source);
         public static IObservable<T> SkipUntil<T, U>(this IObservable<T> source, IObservable<U> other) => Rx.SkipUntil(source, other);
         public static IObservable<T> TakeUntil<T, U>(this IObservable<T> source, IObservable<U> other) => Rx.TakeUntil(source, other);
-        public static IObservable<T> Share<T>(this IObservable<T> source) => Rx.RefCount(Rx.Publish(source));
         /// ゲーム時間で遅らせる
         public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime) => Rx.Delay(source, dueTime, MainThread.Scheduler);
         /// フレーム数で遅らせる

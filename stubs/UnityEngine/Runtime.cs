@@ -67,7 +67,7 @@ namespace UnityEngine
         public static bool isDebugBuild = false;
         public static void Log(object m) => Engine.Record("Log: " + m);
         public static void LogWarning(object m) => Engine.Record("Warning: " + m);
-        public static void LogError(object m) { Engine.Errors++; Engine.Record("Error: " + m); }
+        public static void LogError(object m) => Engine.Record("Error: " + m);
     }
 
     public static class PlayerPrefs
@@ -192,7 +192,6 @@ namespace UnityEngine
         // リモートのサーバーはない: 与えられた既定値を返す
         public static int GetInt(string key, int defaultValue = 0) => defaultValue;
         public static float GetFloat(string key, float defaultValue = 0) => defaultValue;
-        internal static void Touch() => Updated?.Invoke();
     }
 
     public static class GUI
