@@ -89,6 +89,13 @@ namespace Parade.Tests
             game.Do("wait 2.5\nclick shotButton\nwait 1\nclick continueButtonSuccess\nwait 0.5");
         }
 
+        /// 何もせずにゲームオーバーを待ち、結果からコインショップを開く
+        public static void OpenCoinShopFromTheResult(this Game game)
+        {
+            for (int f = 0; f < 3600 && !game.Shown("gameOver") && !game.Shown("Result"); f++) Engine.Step();
+            game.Do("click gameoverEndButton\nwait 2\nclick buttonCoinShop\nwait 1");
+        }
+
         /// 何ターンも返す（新しい仲間は写真を撮って加える）
         public static void PlayTurns(this Game game, int turns)
         {

@@ -12,8 +12,7 @@ namespace Parade.Tests
         public void TheDoublerPurchaseIsAnsweredUnpaidAndGrantsNothing()
         {
             using var game = Play.StartBattle();
-            for (int f = 0; f < 3600 && !game.Shown("gameOver") && !game.Shown("Result"); f++) Engine.Step();
-            game.Do("click gameoverEndButton\nwait 2\nclick buttonCoinShop\nwait 1");
+            game.OpenCoinShopFromTheResult();
             Assert.Equal("$0.99", game.Find<CoinShopController>().doublerCost.text);
             int coins = game.Get<PointManager>().CoinOwned.Value;
             game.Do("click buyDoublerButton\nwait 1.5");
@@ -21,6 +20,18 @@ namespace Parade.Tests
             Assert.DoesNotContain("coindoubler", SaveData.GetList("purchasedShopItem", new List<string>()));
             Assert.Equal(coins, game.Get<PointManager>().CoinOwned.Value);
             Assert.False(game.Shown("CoinShop"));
+        }
+
+        [Fact]
+        public void APurchaseTheStoreApprovesGrantsTheDoublerAndItsCoins()
+        {
+            using var game = Play.StartBattle();
+            game.OpenCoinShopFromTheResult();
+            int coins = game.Get<PointManager>().CoinOwned.Value;
+            UnityEngine.Purchasing.UnityPurchasing.ApproveNextPurchaseForTest();
+            game.Do("click buyDoublerButton\nwait 1.5");
+            Assert.Contains("coindoubler", SaveData.GetList("purchasedShopItem", new List<string>()));
+            Assert.Equal(coins + 5000, game.Get<PointManager>().CoinOwned.Value);
         }
 
         [Fact]
