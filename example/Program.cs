@@ -20,7 +20,8 @@ namespace Parade.Example
             while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
             {
                 if (line.Trim() == "quit") break;
-                Console.Write(Host.Run(line));
+                try { Console.Write(Host.Run(line)); }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("cannot read: " + line); }
             }
             Engine.SendApplicationQuit();
             return 0;
