@@ -11,7 +11,7 @@ public static class SaveToCloud
     const string FILE_NAME = "parade";
     static SettingController settingController;
 
-    // 起動時: 前に Google Play を選んでいれば黙ってサインインし、クラウドのデータを使う
+    // 起動時: 前に Google Play を選んでいれば黙ってサインインし、端末のデータをクラウドに預け直す
     public static void Sync(LoadingController loadingController)
     {
         if (PlayerPrefs.GetInt("saveInGooglePlay", 0) != 1)
@@ -20,18 +20,11 @@ public static class SaveToCloud
             return;
         }
         PlayGamesPlatform.Activate().Authenticate(success => {
-            if (!success)
+            if (success)
             {
-                loadingController.LoadedFromPlayGames();
-                return;
+                UseDeviceData();
             }
-            Open(game => Read(game, data => {
-                if (data.Length > 0)
-                {
-                    TakeCloudData(data);
-                }
-                loadingController.LoadedFromPlayGames();
-            }), loadingController.LoadedFromPlayGames);
+            loadingController.LoadedFromPlayGames();
         }, true);
     }
 
@@ -45,7 +38,6 @@ public static class SaveToCloud
             {
                 return;
             }
-            PlayerPrefs.SetInt("saveInGooglePlay", 1);
             controller.GPSButtonSignIn(false);
             Open(game => Read(game, data => {
                 if (askWhichData && data.Length > 0)
@@ -60,8 +52,10 @@ public static class SaveToCloud
         }, false);
     }
 
+    // どちらを使うか選んだ時（クラウドにデータがなければすぐ）から Google Play に預ける
     public static void UseCloudData()
     {
+        PlayerPrefs.SetInt("saveInGooglePlay", 1);
         Open(game => Read(game, data => {
             TakeCloudData(data);
             if (settingController != null)
@@ -77,6 +71,7 @@ public static class SaveToCloud
 
     public static void UseDeviceData()
     {
+        PlayerPrefs.SetInt("saveInGooglePlay", 1);
         SaveData.Save();
         byte[] data = File.ReadAllBytes(SaveData.FilePath);
         Open(game => PlayGamesPlatform.Instance.SavedGame.CommitUpdate(game,

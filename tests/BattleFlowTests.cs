@@ -111,12 +111,14 @@ namespace Parade.Tests
             Assert.False(game.Shown("gameOver"));
             Assert.True(game.Shown("Result"));
             Assert.Equal(BattleState.Result, game.Battle().battleState.Value);
+            Assert.Empty(PlayGamesPlatform.Leaderboards);
         }
 
         [Fact]
         public void TheResultCreditsCoinsSavesTheTopScoreSendsTheLeaderboardAndItsButtonsWork()
         {
-            using var game = Play.StartBattle();
+            using var game = new Game(Game.TutorialDone);
+            game.Do("wait 2.5\nclick buttonSetting\nwait 1\nclick buttonGPS\nwait 1\nback\nwait 1\nclick startButton");
             game.PlayTurns(2);
             int points = game.Battle().pointCounter.Value, coins = game.Battle().coinCounter.Value;
             int rates = game.Battle().eachRate[0] * 3 + game.Battle().eachRate[1] * 2 + game.Battle().eachRate[2];

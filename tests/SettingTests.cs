@@ -52,33 +52,41 @@ namespace Parade.Tests
         }
 
         [Fact]
-        public void SigningInSavesToTheCloudAndAnExistingCloudSaveCanBeTaken()
+        public void SigningInSavesToTheCloudAndProgressSurvivesTheNextStart()
         {
             using (var game = OpenSettings(() => SaveData.SetInt("coinOwned", 4321)))
             {
+                var button = game.Find<SettingController>().buttonGPS.GetComponentInChildren<UnityEngine.UI.Text>();
+                string cloud = Path.Combine(game.DataPath, "cloud-parade.sav");
                 game.Do("click buttonGPS\nwait 1");
                 Assert.Equal(1, PlayerPrefs.GetInt("saveInGooglePlay"));
-                Assert.Equal("Sign out", game.Find<SettingController>().buttonGPS.GetComponentInChildren<UnityEngine.UI.Text>().text);
-                Assert.True(File.Exists(Path.Combine(game.DataPath, "cloud-parade.sav")));
+                Assert.Equal("Sign out", button.text);
+                Assert.True(File.Exists(cloud));
                 game.Do("click buttonGPS\nwait 0.5");
                 Assert.Equal(0, PlayerPrefs.GetInt("saveInGooglePlay"));
-                Assert.Equal("Sign in", game.Find<SettingController>().buttonGPS.GetComponentInChildren<UnityEngine.UI.Text>().text);
+                Assert.Equal("Sign in", button.text);
 
+                // クラウドにデータがある: 選ぶまではサインインしていないまま。閉じれば、ボタンはまたサインイン
                 game.Do("click buttonGPS\nwait 1");
+                Assert.True(game.Shown("ForceLoginPopup"));
+                Assert.Equal(0, PlayerPrefs.GetInt("saveInGooglePlay"));
+                game.Do("click buttonClose\nwait 0.5\nclick buttonGPS\nwait 1");
                 Assert.True(game.Shown("ForceLoginPopup"));
                 game.Get<PointManager>().CoinOwned.Value = 10;
                 game.Do("click buttonUseCloudData\nwait 4");
                 Assert.Equal(4321, game.Get<PointManager>().CoinOwned.Value);
+                Assert.Equal(1, PlayerPrefs.GetInt("saveInGooglePlay"));
 
-                // 次の起動: 黙ってサインインし、クラウドのデータを使う
-                game.Get<PointManager>().CoinOwned.Value = 10;
-                SaveData.Save();
+                // 次の起動: サインインしたままの進み具合が残り、クラウドにも預けられる
+                game.Get<PointManager>().CoinOwned.Value = 5000;
+                Engine.SendApplicationQuit();
                 using var next = new Game(copyFrom: game.DataPath);
                 next.Wait(2.5f);
-                Assert.Equal(4321, next.Get<PointManager>().CoinOwned.Value);
+                Assert.Equal(5000, next.Get<PointManager>().CoinOwned.Value);
+                Assert.Equal(File.ReadAllText(Path.Combine(next.DataPath, "savedata.json")), File.ReadAllText(Path.Combine(next.DataPath, "cloud-parade.sav")));
             }
         }
-    
+
         [Fact]
         public void ADebugBuildAddsCoinsSetsTheLevelUnlocksEverythingAndResets()
         {

@@ -32,13 +32,12 @@ public class LeaderBoard
         });
     }
 
+    // サインインしている時だけ送る
     void Report(long score, string board)
     {
-        Social.localUser.Authenticate(success => {
-            if (success)
-            {
-                Social.ReportScore(score, board, reported => Debug.Log("leaderboard " + board + ": " + reported));
-            }
-        });
+        if (Social.localUser.authenticated)
+        {
+            Social.ReportScore(score, board, reported => Debug.Log("leaderboard " + board + ": " + reported));
+        }
     }
 }
