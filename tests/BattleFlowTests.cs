@@ -38,6 +38,11 @@ namespace Parade.Tests
             Assert.Contains(game.Find<MemberController>().GetComponentsInChildren<AnimalController>(), a => a.id == id && !a.isEnemy);
             var saved = SaveData.GetClass(id, new ListItemData());
             Assert.Equal((1, 1, 0, 20), (saved.ownedNum, saved.showedNum, saved.exNum, saved.exThreshold));
+
+            // 家に戻ると、レベルのタブにもその名前で並ぶ
+            game.Do("wait 1\nclick pauseButton\nwait 0.5\nclick pause/homeButton\nwait 1\nclick memberButton\nwait 2.5\nclick tab1\nwait 0.5");
+            string name = LocalizationManager.instance.GetLocalizedValue(game.Get<ResourceManager>().GetNameMemberDictionary()[id]);
+            Assert.Contains(game.Find<MemberLevelController>().GetComponentsInChildren<ListItemMemberLevelController>(), row => row.id == id && row.listName.text == name);
         }
 
         [Fact]
@@ -117,17 +122,20 @@ namespace Parade.Tests
         [Fact]
         public void TheResultCreditsCoinsSavesTheTopScoreSendsTheLeaderboardAndItsButtonsWork()
         {
-            using var game = new Game(Game.TutorialDone);
+            // レベル 3: コインで課題がそろわない
+            using var game = new Game(() => { Game.TutorialDone(); SaveData.SetInt("playerLevel", 3); });
             game.Do("wait 2.5\nclick buttonSetting\nwait 1\nclick buttonGPS\nwait 1\nback\nwait 1\nclick startButton");
-            game.PlayTurns(2);
+            for (int i = 0; i < 4 && game.Battle().coinCounter.Value == 0; i++) game.PlayTurns(1);
             int points = game.Battle().pointCounter.Value, coins = game.Battle().coinCounter.Value;
+            Assert.True(coins > 0);
             int rates = game.Battle().eachRate[0] * 3 + game.Battle().eachRate[1] * 2 + game.Battle().eachRate[2];
             LoseTheGame(game);
             int trick = game.Battle().trickPoint;
             int owned = game.Get<PointManager>().CoinOwned.Value;
-            game.Do("click gameoverEndButton\nwait 2");
+            game.Do("click gameoverEndButton\nwait 3");
             var result = game.Find<ResultController>();
-            Assert.Equal(owned + coins + trick + rates, game.Get<PointManager>().CoinOwned.Value);
+            // バトルで取ったコインはもう入っている
+            Assert.Equal(owned + trick + rates, game.Get<PointManager>().CoinOwned.Value);
             Assert.Equal(points.ToString(), result.membersNum.text);
             Assert.Equal(trick.ToString(), result.trickNum.text);
             Assert.Equal(points, SaveData.GetInt("topScoreNormal"));

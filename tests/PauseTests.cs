@@ -49,9 +49,11 @@ namespace Parade.Tests
             Assert.True(game.Shown("Profile"));
             game.Do("pause");
             SaveData.SetString("lastPauseTime", (DateTime.Now - TimeSpan.FromMinutes(11)).ToString());
+            SaveData.SetString("lastChangeStageTime", (DateTime.Now - TimeSpan.FromHours(4)).ToString());
             game.Do("resume\nwait 1");
             Assert.False(game.Shown("Profile"));
             Assert.True(game.Shown("homeUI"));
+            Assert.Equal("Kitchen", game.Find<StageInfoController>().stageTitle.text);
         }
     }
 }

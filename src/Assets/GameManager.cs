@@ -213,12 +213,12 @@ public class GameManager : MonoBehaviour
 				}
 			} else {
 				if(SaveData.GetInt("isTutorialDone", 0) == 1 && gameState.Value != GameState.Stop && GetComponent<TimeManager>().GetTimeFromLastPause().TotalMinutes > 10.0){
+					ChangeStageIfNeeded();
 					
 					if(gameState.Value == GameState.Idle){
 						popupController.RemoveAllPopup();
 						StartGameOrLoginBonus();
 					}
-					ChangeStageIfNeeded();
 				}
 				if(gameState.Value != GameState.Stop){
 					ResetCounter(-12); //Idle初回から+12拍目でBGM再生.

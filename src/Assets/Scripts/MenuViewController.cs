@@ -66,6 +66,10 @@ public class MenuViewController : MonoBehaviour
 		if(memberBoxController != null) {
 			memberBoxController.DrawList();
 		}
+		MemberLevelController memberLevelController = GetComponentInChildren<MemberLevelController>();
+		if(memberLevelController != null) {
+			memberLevelController.DrawList();
+		}
 		MemberRhythmController memberRhythmController = GetComponentInChildren<MemberRhythmController>();
 		if(memberRhythmController != null) {
 			memberRhythmController.DrawList();

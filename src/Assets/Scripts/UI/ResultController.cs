@@ -291,11 +291,11 @@ public class ResultController : MonoBehaviour {
         }
 
         totalPointNum.text = totalPoint.ToString();
-        pointManager.CoinOwned.Value += gotCoinNum;
+        pointManager.CoinOwned.Value += gotCoinNum - gotCoinInBattleNum;
         Debug.Log("SetResult gotCoinNum: " + gotCoinNum);
         if (SaveData.GetList<string>("purchasedShopItem", new List<string>()).Contains("coindoubler")) {
             Debug.Log("Contains coinDoubler: " + gotCoinNum);
-            pointManager.CoinOwned.Value += gotCoinNum;
+            pointManager.CoinOwned.Value += gotCoinNum - gotCoinInBattleNum;
         }
 
         ShowCoinButton();

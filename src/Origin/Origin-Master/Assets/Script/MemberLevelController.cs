@@ -50,7 +50,7 @@ public class MemberLevelController : MonoBehaviour
                 item.GetComponent<ListItemMemberLevelController>().id = members[i];
                 item.GetComponent<ListItemMemberLevelController>().icon.sprite = memberSprites[members[i]];
                 Text listName = item.GetComponent<ListItemMemberLevelController>().listName;
-                listName.text = memberNames[members[i]];
+                listName.text = LocalizationManager.instance.GetLocalizedValue(memberNames[members[i]]);
                 DrawItemData(item);
                 item.GetComponent<ListItemMemberLevelController>().upButton.onClick.AddListener(() => {
                     TapUpButton(item);
