@@ -72,7 +72,7 @@ namespace Parade.Example
         /// NAME は名前か Parent/Child の道（Child は Parent の下のどこか）。同じ名前が並ぶところは Name#n で n 番目（show の番号）
         static string Click(string path, string value)
         {
-            var shown = Resolve(path).Where(Engine.IsShown).ToList();
+            var shown = Resolve(path).Where(OnScreen).ToList();
             // スライダーはその位置 (0〜1) を、ドロップダウンはその番号の項目を押す
             if (value != null && shown.Count == 1 && shown[0].GetComponents<Slider>().FirstOrDefault() is Slider slider) { slider.value = float.Parse(value, CultureInfo.InvariantCulture); return ""; }
             if (value != null && shown.Count == 1 && shown[0].GetComponents<Dropdown>().FirstOrDefault() is Dropdown dropdown) { dropdown.value = int.Parse(value); return ""; }
@@ -97,6 +97,13 @@ namespace Parade.Example
             return found;
         }
         static string Clean(string name) => name.Replace("(Clone)", "");
+        /// 見えていて、画面の中にある（右端につくパネル、pivot.x = 1 は、その幅より右へ出れば画面の外）
+        static bool OnScreen(GameObject go)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+                if (t is RectTransform r && r.pivot.x == 1 && r.anchoredPosition.x >= r.sizeDelta.x) return false;
+            return Engine.IsShown(go);
+        }
 
         /// 見えている画面: パネル、文字、プレイヤー、パレード、コイン
         public static string Describe()
@@ -115,10 +122,10 @@ namespace Parade.Example
             var markers = GameObject.Find("Markers").transform;
             var moles = markers.GetComponentsInChildren<MoleController>().Select(m => m.name.Replace("(Clone)", "") + " z" + m.transform.position.z.ToString("0.0"));
             if (moles.Any()) sb.AppendLine("markers: " + string.Join(", ", moles));
-            var panels = Engine.LiveObjects.Where(o => o.GetComponents<Canvas>().Any(c => c.enabled) && Engine.IsShown(o) && o.transform.parent != null && o.name != "Screen" && o.name != "HUD");
+            var panels = Engine.LiveObjects.Where(o => o.GetComponents<Canvas>().Any(c => c.enabled) && OnScreen(o) && o.transform.parent != null && o.name != "Screen" && o.name != "HUD");
             sb.AppendLine("shown: " + string.Join(", ", panels.Select(o => o.name)));
             // 文字: リストの行（複製）は一行にまとめ、click の Name#n の番号をつける
-            var texts = Engine.LiveObjects.SelectMany(o => o.GetComponents<Text>()).Where(t => !string.IsNullOrEmpty(t.text) && Engine.IsShown(t.gameObject));
+            var texts = Engine.LiveObjects.SelectMany(o => o.GetComponents<Text>()).Where(t => !string.IsNullOrEmpty(t.text) && OnScreen(t.gameObject));
             var rows = new Dictionary<string, int>();
             foreach (var group in texts.GroupBy(t => Row(t.transform)?.gameObject ?? t.gameObject))
             {

@@ -36,6 +36,7 @@ namespace Parade.Example
         // ---------------- scene 0 ----------------
         static void LoadingScene()
         {
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             var loading = Panel("LoadingScreen", null, true);
             loading.AddComponent<LoadingController>().heart = Ui<Image>("heart", loading.transform);
 
@@ -248,8 +249,16 @@ namespace Parade.Example
             screen.fps = Panel("debug", screen.transform).AddComponent<Text>();
             screen.homeUI = Panel("homeUI", screen.transform);
             Place(screen, screen.homeUI, "startButton", "memberButton", "landscapeButton", "buttonSetting", "profileButton", "cameraButton", "difficultyButton", "difficultyText", "topPoint");
-            screen.timeBonus = Ui("timeBonus", screen.transform);
+            // 時間ボーナス: 画面の右端につく (pivot.x = 1)。ゲームが x = 52 へ滑らせて出し、幅 + 52 へ戻して隠す。はじめは隠れた位置
+            screen.timeBonus = Panel("timeBonus", screen.transform, true);
+            var bonusRect = screen.timeBonus.GetComponent<RectTransform>();
+            bonusRect.sizeDelta = new Vector2(160, 60);
+            bonusRect.pivot = new Vector2(1, 0.5f);
+            bonusRect.anchoredPosition = new Vector2(bonusRect.sizeDelta.x + 52, 0);
             Place(screen, screen.timeBonus, "earnByAdButton");
+            // ゲームが Canvas で出し入れするボタン
+            screen.pauseButton = Panel<Button>("pauseButton", screen.transform);
+            screen.playTutorialButton = Panel<Button>("playTutorialButton", screen.transform);
             cameraController.cameraButton = screen.cameraButton;
             screen.pause = Panel("pause", screen.transform);
             Place(screen, screen.pause, "continueButton", "retryButton", "homeButton");
@@ -284,6 +293,7 @@ namespace Parade.Example
             popup.photoSuccess = Ui<PhotoController>("photoSuccess", popup.transform);
             popup.photoFailedRight = Ui<PhotoController>("photoFailedRight", popup.transform);
             popup.photoFailedLeft = Ui<PhotoController>("photoFailedLeft", popup.transform);
+            popup.retryButton = Panel<Button>("retryButton", popup.transform);
 
             result.popupController = popup;
             result.screenController = screen;

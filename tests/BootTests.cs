@@ -12,7 +12,8 @@ namespace Parade.Tests
         public void FreshInstallLoadsTextsAndReachesCharacterChoiceWithTheMusicRunning()
         {
             using var game = new Game();
-            game.Wait(4);
+            // 読み込み中に裏へ行って戻っても、そのまま進む
+            game.Do("wait 0.5\npause\nresume\nwait 3.5");
             Assert.Equal("localizeEn", SaveData.GetString("localizeLang"));
             Assert.Equal("City", game.Find<LandscapeBoxController>().stageTitle.text);
             Assert.True(game.Shown("chooseCharacterLabel"));
@@ -78,7 +79,8 @@ namespace Parade.Tests
         public void HorizontalSwipesChooseACharacterThenTheTutorialButtonShows()
         {
             using var game = new Game();
-            game.Do("wait 3\nswipe right");
+            Assert.Equal("(playTutorialButton is not shown)\n", game.Do("wait 3\nclick playTutorialButton"));
+            game.Do("swipe right");
             game.Wait(0.5f);
             Assert.Equal("girl", SaveData.GetString("playerId"));
             Assert.Equal("girl(Clone)", game.Find<PlayersManager>().GetPlayer().name);

@@ -29,6 +29,7 @@ namespace Parade.Tests
             using var game = new Game(Game.TutorialDone);
             game.Wait(2.5f);
             Assert.True(game.Shown("homeUI"));
+            Assert.Equal("(pauseButton is not shown)\n", game.Do("click pauseButton"));
             game.Wait(5);
             Assert.False(game.Shown("homeUI"));
             game.Do("tap\nwait 0.5");

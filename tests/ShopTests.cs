@@ -38,10 +38,11 @@ namespace Parade.Tests
         public void EarnByAdGivesAThousandCoinsThenWaitsAnHour()
         {
             using var game = new Game(Game.TutorialDone);
-            game.Do("wait 2.5\nclick memberButton\nwait 1.5\nclick earnByAdButton\nwait 4");
+            Assert.Equal("(earnByAdButton is not shown)\n", game.Do("wait 2.5\nclick earnByAdButton"));
+            game.Do("click memberButton\nwait 1.5\nclick earnByAdButton\nwait 4");
             Assert.Equal(2000, game.Get<PointManager>().CoinOwned.Value);
-            var wait = game.Get<TimeManager>().GetTimeToGetCoinAd();
-            Assert.InRange(wait.TotalMinutes, 59, 60);
+            game.Do("back\nwait 1\nclick memberButton\nwait 1.5\nclick earnByAdButton\nwait 4");
+            Assert.Equal(2000, game.Get<PointManager>().CoinOwned.Value);
         }
     }
 }

@@ -208,6 +208,7 @@ public class GameManager : MonoBehaviour
                     }
 					
 					GetComponent<TimeManager>().SaveLastPauseTime();
+					NotificationManager.instance.SetPushLoginBonus();
 	
 					SaveData.Save();
 				}

@@ -42,7 +42,6 @@ public class NotificationManager : MonoBehaviour
 				if(Camera.main.GetComponent<TimeManager>() != null && !SaveData.ContainsKey("lastBonusTime")){
 					Camera.main.GetComponent<TimeManager>().SaveLastBonusTime();
 				}
-				SetPushLoginBonus();
 			}else{
 				CancelAllLocalNotifications();
 			}
