@@ -39,7 +39,7 @@ namespace Parade.Tests
             Assert.Equal("localizeFr", SaveData.GetString("localizeLang"));
             Assert.NotSame(screen, game.Find<ScreenController>());
             Assert.Equal("chat", LocalizationManager.instance.GetLocalizedValue("M_CAT"));
-            Assert.Equal("Brings: Chat", game.Find<ListItemLandscapeBoxController>().animalText.text);
+            Assert.Equal("Amène : Chat", game.Find<ListItemLandscapeBoxController>().animalText.text);
         }
 
         [Fact]
