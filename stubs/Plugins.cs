@@ -10,7 +10,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace TapticPlugin
 {
-    public enum ImpactFeedback { Light, Medium, Heavy }
+    public enum ImpactFeedback { Light, Medium }
     public static class TapticManager
     {
         public static void Impact(ImpactFeedback feedback) => Engine.Record("haptic: " + feedback);
@@ -63,13 +63,11 @@ public static class UniLocalNotification
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-    public enum SavedGameRequestStatus { Success, AuthenticationError, InternalError }
-    public enum DataSource { ReadCacheOrNetwork, ReadNetworkOnly }
-    public enum ConflictResolutionStrategy { UseLongestPlaytime, UseMostRecentlySaved }
+    public enum SavedGameRequestStatus { Success, AuthenticationError }
+    public enum DataSource { ReadCacheOrNetwork }
+    public enum ConflictResolutionStrategy { UseLongestPlaytime }
     public interface ISavedGameMetadata
     {
-        string Filename { get; }
-        bool IsOpen { get; }
         DateTime LastModifiedTimestamp { get; }
     }
     public struct SavedGameMetadataUpdate
@@ -108,10 +106,8 @@ namespace GooglePlayGames
         }
 
         public bool authenticated { get; private set; }
-        public string userName => authenticated ? "Local Player" : "";
         public ILocalUser localUser => this;
         public ISavedGameClient SavedGame { get; } = new SavedGames();
-        public bool IsAuthenticated() => authenticated;
         public void Authenticate(Action<bool> callback) => Authenticate(callback, false);
         public void Authenticate(Action<bool> callback, bool silent)
         {
@@ -139,17 +135,16 @@ namespace GooglePlayGames
 
         class Metadata : ISavedGameMetadata
         {
-            public string Filename { get; set; }
-            public bool IsOpen { get; set; }
+            internal string file;
             public DateTime LastModifiedTimestamp => File.Exists(Path) ? File.GetLastWriteTime(Path) : DateTime.MinValue;
-            internal string Path => System.IO.Path.Combine(Application.persistentDataPath, "cloud-" + Filename + ".sav");
+            internal string Path => System.IO.Path.Combine(Application.persistentDataPath, "cloud-" + file + ".sav");
         }
         class SavedGames : ISavedGameClient
         {
             public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolution, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
             {
                 var status = Instance.authenticated ? SavedGameRequestStatus.Success : SavedGameRequestStatus.AuthenticationError;
-                Engine.After(0.1f, () => callback(status, new Metadata { Filename = filename, IsOpen = status == SavedGameRequestStatus.Success }));
+                Engine.After(0.1f, () => callback(status, new Metadata { file = filename }));
             }
             public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> callback)
             {

@@ -9,10 +9,10 @@ using System.Linq;
 namespace UnityEngine.Analytics
 {
     public enum AnalyticsResult { Ok }
-    public enum AdvertisingNetwork { None, UnityAds }
-    public enum ShareType { None, Image, Text }
-    public enum SocialNetwork { None, Twitter, Facebook }
-    public enum StoreType { Soft, Premium }
+    public enum AdvertisingNetwork { UnityAds }
+    public enum ShareType { Image }
+    public enum SocialNetwork { None }
+    public enum StoreType { Soft }
 
     public static class AnalyticsEvent
     {
@@ -77,7 +77,7 @@ namespace UnityEngine.PostProcessing
     }
     public class DepthOfFieldModel
     {
-        public struct Settings { public float focusDistance, aperture, focalLength; }
+        public struct Settings { }
         public bool enabled;
         public Settings settings;
     }
@@ -95,7 +95,6 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         bool authenticated { get; }
-        string userName { get; }
         void Authenticate(Action<bool> callback);
     }
     public interface ISocialPlatform
@@ -126,16 +125,16 @@ namespace UnityEngine
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason { PurchasingUnavailable, PaymentDeclined, UserCancelled, Unknown }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable }
+    public enum ProductType { NonConsumable }
+    public enum PurchaseProcessingResult { Complete }
+    public enum PurchaseFailureReason { PaymentDeclined }
+    public enum InitializationFailureReason { }
 
     public class ProductMetadata
     {
         public string localizedPriceString, localizedTitle;
     }
-    public class ProductDefinition { public string id; public ProductType type; }
+    public class ProductDefinition { public string id; }
     public class Product
     {
         public ProductDefinition definition;
@@ -170,7 +169,7 @@ namespace UnityEngine.Purchasing
     {
         internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
         public static ConfigurationBuilder Instance(StandardPurchasingModule module) => new ConfigurationBuilder();
-        public ConfigurationBuilder AddProduct(string id, ProductType type) { products.Add(new ProductDefinition { id = id, type = type }); return this; }
+        public ConfigurationBuilder AddProduct(string id, ProductType type) { products.Add(new ProductDefinition { id = id }); return this; }
     }
 
     /// ストアの代用品: 商品を値段つきで並べ、購入にはいつも「未払い」と答える。

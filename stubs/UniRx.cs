@@ -15,18 +15,17 @@ namespace UniRx
         public override string ToString() => "()";
     }
 
-    public sealed class Subject<T> : IObserver<T>, IObservable<T>, IDisposable
+    public sealed class Subject<T> : IObserver<T>, IObservable<T>
     {
         readonly System.Reactive.Subjects.Subject<T> inner = new System.Reactive.Subjects.Subject<T>();
         public void OnNext(T value) => inner.OnNext(value);
         public void OnError(Exception error) => inner.OnError(error);
         public void OnCompleted() => inner.OnCompleted();
         public IDisposable Subscribe(IObserver<T> observer) => inner.Subscribe(observer);
-        public void Dispose() => inner.Dispose();
     }
 
     /// 購読時に今の値を渡し、値が変わったら知らせる
-    public class ReactiveProperty<T> : IObservable<T>, IDisposable
+    public class ReactiveProperty<T> : IObservable<T>
     {
         readonly System.Reactive.Subjects.Subject<T> changed = new System.Reactive.Subjects.Subject<T>();
         T value;
@@ -47,7 +46,6 @@ namespace UniRx
             observer.OnNext(value);
             return changed.Subscribe(observer);
         }
-        public void Dispose() => changed.Dispose();
         public override string ToString() => value?.ToString();
     }
 

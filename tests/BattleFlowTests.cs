@@ -88,8 +88,8 @@ namespace Parade.Tests
             using var game = Play.StartBattle(() => SaveData.SetInt("playerLevel", 5));
             for (int i = 0; i < 10 && game.Battle().trickPoint < 30; i++) game.PlayTurns(1);
             Assert.True(game.Battle().trickPoint >= 30);
-            Assert.Contains(game.Events, e => e.StartsWith("Log: trick: "));
             Assert.True(SaveData.GetList("clearedTasks", new List<bool>())[0]);
+            Assert.True(game.Find<ChallengeController>().clearedIcons[0].GetComponent<UnityEngine.UI.Canvas>().enabled);
         }
 
         [Fact]

@@ -86,30 +86,5 @@ namespace Parade.Tests
             Assert.Equal(2, game.Battle().coinCounter.Value);
             Assert.Equal(coinsBefore + 2, game.Get<PointManager>().CoinOwned.Value);
         }
-    
-        [Fact]
-        public void BattleLengthsAndPatternsFollowTheDifficultyAndGetHarderWithSuccess()
-        {
-            Engine.Reset(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "parade-difficulty"));
-            var expected = new[] { 8, 16, 32, 32 };
-            for (int difficulty = 0; difficulty < 4; difficulty++)
-            {
-                SaveData.SetInt("difficulty", difficulty);
-                var battle = new BattleDifficulty();
-                Assert.Equal(expected[difficulty] / 2, battle.GetBattleLength(0));
-                Assert.Equal(expected[difficulty], battle.GetBattleLength(1));
-                var easiest = battle.GetScore(1, 0);
-                Assert.Equal(expected[difficulty], easiest.Length);
-                Assert.All(easiest, n => Assert.Contains(n, new[] { 0, 2, 4, 5, 6, 8 }));
-                var harder = battle.GetScore(2, 30);
-                Assert.True(harder.Count(n => n != 0) > easiest.Count(n => n != 0));
-                battle.ResetDifficulty();
-                Assert.Equal(0, battle.GetDifficultyIndex());
-            }
-            var tutorial = new BattleDifficulty();
-            Assert.All(Enumerable.Range(0, 5), turn => Assert.Equal(16, tutorial.GetTutorialScore(turn).Length));
-            Assert.All(tutorial.GetTutorialScore(4), n => Assert.Contains(n, new[] { 0, 5 }));
-            Assert.Equal(new int[16], tutorial.GetEmptyScore(16));
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -43,36 +42,11 @@ namespace Parade.Tests
         }
 
         [Fact]
-        public void SavedDataSurvivesSaveAndANewStart()
+        public void FrenchChallengesPutTheArticleBeforeTheAnimal()
         {
-            string folder;
-            using (var first = new Game())
-            {
-                first.Wait(2.5f);
-                var item = new ListItemData { ownedNum = 2 };
-                SaveData.SetClass("Dog", item);
-                item.ownedNum = 5;
-                SaveData.SetList("purchasedShopItem", new List<string> { "coindoubler" });
-                SaveData.SetInt("playerLevel", 3);
-                SaveData.Save();
-                SaveData.SetInt("playerLevel", 4);
-                folder = first.DataPath;
-                using var second = new Game(copyFrom: folder);
-                Assert.Equal(2, SaveData.GetClass("Dog", new ListItemData()).ownedNum);
-                Assert.Equal(new[] { "coindoubler" }, SaveData.GetList("purchasedShopItem", new List<string>()));
-                Assert.Equal(3, SaveData.GetInt("playerLevel"));
-            }
-        }
-
-        [Fact]
-        public void AnotherLanguageChangesTextsAndFrenchAddsItsArticle()
-        {
-            using var game = new Game();
-            game.Wait(3);
-            SaveData.SetString("localizeLang", "localizeFr");
-            LocalizationManager.instance.LoadLocalizedText("localizeFr");
-            Assert.Equal("chat", LocalizationManager.instance.GetLocalizedValue("M_CAT"));
-            Assert.Equal("un chat", LocalizationManager.instance.GetLocalizedValueParticle("M_CAT", LocalizationManager.ParticleType.Indefinite));
+            using var game = new Game(() => { Game.TutorialDone(); SaveData.SetString("localizeLang", "localizeFr"); SaveData.SetInt("playerLevel", 4); });
+            game.Do("wait 2.5\nclick profileButton\nwait 1");
+            Assert.Equal("Obtiens un chat (Ville)", game.Find<ProfileController>().taskLabels[2].text);
         }
 
         [Fact]

@@ -27,13 +27,19 @@ namespace Parade.Tests
             using var game = Play.StartBattle(() => SaveData.SetList("clearedTasks", new List<bool> { false, true, true }));
             for (int i = 0; i < 8 && game.Battle().pointCounter.Value < 3; i++) game.PlayTurns(1);
             Assert.True(game.Get<ChallengeManager>().CheckAllCleared());
-            game.Do("wait 1\nclick pauseButton\nwait 0.5\nclick pause/homeButton\nwait 2");
+            // ゲームの終わりに、結果の前に ClearAll
+            for (int f = 0; f < 3600 && !game.Shown("gameOver") && game.Battle().battleState.Value != BattleState.GameOver; f++) Engine.Step();
+            game.Do("click gameoverEndButton\nwait 3.5");
             Assert.Equal(1, SaveData.GetInt("playerLevel"));
+            Assert.True(game.Shown("Challenge"));
+            Assert.False(game.Shown("Result"));
             Assert.Equal("Lv.2", game.Find<ChallengeController>().levelText.text);
             Assert.Equal("Get 10 members in a game", game.Find<ChallengeController>().taskTexts[0].text);
             Assert.Equal(new[] { false, false, false }, SaveData.GetList("clearedTasks", new List<bool>()));
-            game.Do("click nextButton\nwait 1");
-            Assert.Equal(GameState.Idle, game.Get<GameManager>().gameState.Value);
+            game.Do("click nextButton");
+            Assert.False(game.Shown("Challenge"));
+            game.Wait(1);
+            Assert.True(game.Shown("Result"));
         }
 
         [Fact]

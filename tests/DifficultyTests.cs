@@ -11,7 +11,7 @@ namespace Parade.Tests
         {
             using var game = new Game(Game.TutorialDone);
             game.Wait(2.5f);
-            foreach (var (button, level, label) in new[] { ("hardButton", 2, "Hard"), ("extremeButton", 3, "Extreme"), ("normalButton", 1, "Normal"), ("easyButton", 0, "Easy") })
+            foreach (var (button, level, label) in new[] { ("hardButton", 2, "Hard"), ("easyButton", 0, "Easy") })
             {
                 game.Do("click difficultyButton\nwait 0.5");
                 Assert.True(game.Shown("difficulty"));

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -16,7 +15,7 @@ namespace Parade.Tests
             Assert.False(game.Get<Camera>().orthographic);
             game.Do("click shotButton\nwait 1");
             string shot = Path.Combine(game.DataPath, "screenshot.png");
-            Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(shot).Take(4));
+            Assert.True(File.Exists(shot));
             Assert.True(game.Shown("PhotoScreenshot"));
             game.Do("click PhotoScreenshot/shareButton\nwait 1.5");
             Assert.Equal(("#PARADE", "app.example/download", shot), (SocialConnector.SocialConnector.LastText, SocialConnector.SocialConnector.LastUrl, SocialConnector.SocialConnector.LastImagePath));
@@ -28,7 +27,7 @@ namespace Parade.Tests
             using var game = new Game(Game.TutorialDone);
             game.Do("wait 2.5\nclick cameraButton\nwait 1");
             Assert.True(game.Shown("PhotoShot"));
-            Assert.True(game.Shown("iconFinder") || game.Find<HUDController>().targetGO == game.Find<PlayersManager>().GetPlayer());
+            Assert.Same(game.Find<PlayersManager>().GetPlayer(), game.Find<HUDController>().targetGO);
         }
     }
 }

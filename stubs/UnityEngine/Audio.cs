@@ -5,10 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class AudioClip : Object
-    {
-        public float length = 1;
-    }
+    public class AudioClip : Object { }
 
     public static class AudioSettings
     {
@@ -19,14 +16,12 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1;
-        public bool loop;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
-        double playAt = -1, startedAt = -1;
-        public bool isPlaying => startedAt >= 0 && (loop || clip == null || Engine.time < startedAt + clip.length);
-        public void Play() { playAt = -1; Played(clip); startedAt = Engine.time; }
+        double playAt = -1;
+        public void Play() { playAt = -1; Played(clip); }
         public void PlayScheduled(double time) { playAt = time; if (time <= Engine.time) Play(); }
         public void PlayOneShot(AudioClip c) => Played(c);
-        public void Stop() { playAt = -1; startedAt = -1; }
+        public void Stop() { playAt = -1; }
         void Update() { if (playAt >= 0 && Engine.time >= playAt) Play(); }
         void Played(AudioClip c)
         {
@@ -42,6 +37,5 @@ namespace UnityEngine.Audio
     {
         public readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
     }
 }

@@ -48,7 +48,7 @@ namespace UnityEngine
         }
     }
     public class MeshRenderer : Renderer { }
-    public class SpriteRenderer : Renderer { public Color color = Color.white; public Sprite sprite; }
+    public class SpriteRenderer : Renderer { public Color color = Color.white; }
     public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh = new Mesh(); }
     public class LineRenderer : Renderer
     {
@@ -79,7 +79,6 @@ namespace UnityEngine
     }
     public class Texture2D : Texture
     {
-        public Texture2D() { }
         public Texture2D(int width, int height) { this.width = Math.Max(1, width); this.height = Math.Max(1, height); }
         /// 画面は描かれないので、読み込んだ部分は白紙のまま
         public void ReadPixels(Rect source, int destX, int destY) { }

@@ -19,7 +19,7 @@ namespace UnityEngine
         public static int frameCount => Engine.frameCount;
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Ended, Canceled }
     public struct Touch
     {
         public int fingerId;
@@ -43,7 +43,7 @@ namespace UnityEngine
         public static int width = 750, height = 1334;
     }
 
-    public enum SystemLanguage { Afrikaans, Chinese, English, French, German, Italian, Japanese, Korean, Portuguese, Russian, Spanish, Thai, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
+    public enum SystemLanguage { English, French, German, Italian, Japanese, Korean, Portuguese, Russian, Spanish, Thai, Vietnamese, ChineseSimplified, ChineseTraditional }
 
     public static class Application
     {
@@ -168,7 +168,6 @@ namespace UnityEngine
     {
         public string text { get; private set; }
         public bool isDone => true;
-        public string error { get; private set; }
         public WWW(string url)
         {
             string path = url;
@@ -180,8 +179,7 @@ namespace UnityEngine
                 if (bang >= 0) path = Path.Combine(path.Substring(0, bang), "StreamingAssets", path.Substring(bang + "!/assets/".Length));
             }
             else if (path.StartsWith("file://")) path = path.Substring("file://".Length);
-            if (File.Exists(path)) text = File.ReadAllText(path);
-            else { text = ""; error = "not found: " + path; }
+            text = File.Exists(path) ? File.ReadAllText(path) : "";
         }
     }
 

@@ -13,8 +13,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (var c in calls.ToList()) Engine.Guard(() => c()); }
     }
     [Serializable]
@@ -25,8 +23,6 @@ namespace UnityEngine.Events
         public List<PersistentCall> persistentCalls = new List<PersistentCall>();
         [NonSerialized] readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void AddPersistentListener(Object target, string methodName) => persistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
         public void Invoke(T0 arg)
         {
@@ -112,7 +108,6 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
         [NonSerialized] ButtonClickedEvent onClick_ = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => onClick_ ?? (onClick_ = new ButtonClickedEvent()); set => onClick_ = value; }
-        public Image image => GetComponent<Image>();
         public virtual void OnPointerClick(PointerEventData eventData) { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
     }
     public class Slider : Selectable
@@ -177,7 +172,7 @@ namespace UnityEngine
     [Serializable]
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int bottom;
     }
 
     public static class RectTransformUtility

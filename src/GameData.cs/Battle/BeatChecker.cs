@@ -19,9 +19,9 @@ public class BeatChecker : MonoBehaviour
     public Subject<int> failCoinStream = new Subject<int>();
 
     // 判定の幅（16 分の 1 拍の何倍か）
-    public const float Window = 1f;
-    public const float AwesomeWindow = 0.3f;
-    public const float BrilliantWindow = 0.6f;
+    const float Window = 1f;
+    const float AwesomeWindow = 0.3f;
+    const float BrilliantWindow = 0.6f;
 
     GameManager gameManager;
 
