@@ -28,7 +28,7 @@ namespace Parade.Tests
             for (int i = 0; i < 8 && game.Battle().pointCounter.Value < 3; i++) game.PlayTurns(1);
             Assert.True(game.Get<ChallengeManager>().CheckAllCleared());
             // ゲームの終わりに、結果の前に ClearAll
-            for (int f = 0; f < 3600 && !game.Shown("gameOver") && game.Battle().battleState.Value != BattleState.GameOver; f++) Engine.Step();
+            for (int f = 0; f < 3600 && game.Battle().battleState.Value != BattleState.GameOver; f++) Engine.Step();
             game.Do("click gameoverEndButton\nwait 3.5");
             Assert.Equal(1, SaveData.GetInt("playerLevel"));
             Assert.True(game.Shown("Challenge"));
