@@ -110,7 +110,7 @@ namespace Parade.Example
         {
             var sb = new StringBuilder();
             var cam = Camera.main;
-            if (cam == null) return $"time {Engine.Time:0.00}s  (loading)\n";
+            if (cam == null || cam.GetComponent<GameManager>() == null) return $"time {Engine.Time:0.00}s  (loading)\n";
             var game = cam.GetComponent<GameManager>();
             sb.AppendLine($"time {Engine.Time:0.00}s  beat {game.BeatCounter.Value}  state {game.gameState.Value}  coins {cam.GetComponent<PointManager>().CoinOwned.Value}  stage {SaveData.GetInt("stageIndex", 0)}  level {SaveData.GetInt("playerLevel", 0)}");
             var player = GameObject.Find("Players").transform;

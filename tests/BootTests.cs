@@ -12,7 +12,7 @@ namespace Parade.Tests
         {
             using var game = new Game();
             // 読み込み中に裏へ行って戻っても、そのまま進む
-            game.Do("wait 0.5\npause\nresume\nwait 3.5");
+            Assert.StartsWith("time 0.50s  (loading)", game.Do("wait 0.5\nshow\npause\nresume\nwait 3.5"));
             Assert.Equal("localizeEn", SaveData.GetString("localizeLang"));
             Assert.Equal("City", game.Find<LandscapeBoxController>().stageTitle.text);
             Assert.True(game.Shown("chooseCharacterLabel"));
