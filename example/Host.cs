@@ -110,8 +110,8 @@ namespace Parade.Example
         {
             var sb = new StringBuilder();
             var cam = Camera.main;
-            if (cam == null || cam.GetComponent<GameManager>() == null) return $"time {Engine.Time:0.00}s  (loading)\n";
-            var game = cam.GetComponent<GameManager>();
+            var game = cam == null ? null : cam.GetComponent<GameManager>();
+            if (game == null) return $"time {Engine.Time:0.00}s  (loading)\n";
             sb.AppendLine($"time {Engine.Time:0.00}s  beat {game.BeatCounter.Value}  state {game.gameState.Value}  coins {cam.GetComponent<PointManager>().CoinOwned.Value}  stage {SaveData.GetInt("stageIndex", 0)}  level {SaveData.GetInt("playerLevel", 0)}");
             var player = GameObject.Find("Players").transform;
             sb.AppendLine("player: " + string.Join(", ", Enumerable.Range(0, player.childCount).Select(i => player.GetChild(i).name.Replace("(Clone)", "") + " z" + player.GetChild(i).position.z.ToString("0.0"))));
