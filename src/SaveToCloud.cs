@@ -48,7 +48,7 @@ public static class SaveToCloud
                 {
                     UseDeviceData();
                 }
-            }), null);
+            }));
         }, false);
     }
 
@@ -66,7 +66,7 @@ public static class SaveToCloud
             {
                 SceneManager.LoadScene(0);
             }
-        }), null);
+        }));
     }
 
     public static void UseDeviceData()
@@ -76,7 +76,7 @@ public static class SaveToCloud
         byte[] data = File.ReadAllBytes(SaveData.FilePath);
         Open(game => PlayGamesPlatform.Instance.SavedGame.CommitUpdate(game,
             new SavedGameMetadataUpdate.Builder().WithUpdatedDescription("PARADE " + DateTime.Now).Build(), data,
-            (status, saved) => Debug.Log("cloud save: " + status)), null);
+            (status, saved) => Debug.Log("cloud save: " + status)));
     }
 
     public static void SignOut()
@@ -84,17 +84,13 @@ public static class SaveToCloud
         PlayGamesPlatform.Activate().SignOut();
     }
 
-    static void Open(Action<ISavedGameMetadata> opened, Action failed)
+    static void Open(Action<ISavedGameMetadata> opened)
     {
         PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution(FILE_NAME, DataSource.ReadCacheOrNetwork,
             ConflictResolutionStrategy.UseLongestPlaytime, (status, game) => {
                 if (status == SavedGameRequestStatus.Success)
                 {
                     opened(game);
-                }
-                else if (failed != null)
-                {
-                    failed();
                 }
             });
     }
