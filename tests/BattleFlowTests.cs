@@ -83,6 +83,23 @@ namespace Parade.Tests
         }
 
         [Fact]
+        public void TheBonusCameraTurnsInThreePhasesAndEndsWhereItStarted()
+        {
+            using var game = new Game(Game.TutorialDone);
+            game.Wait(3);
+            GameManager.WalkSpeed.Value = 0;
+            var cam = game.Get<CameraController>();
+            double Yaw() { var d = cam.transform.position - cam.playersManager.GetPlayer().transform.position.z * Vector3.forward; return System.Math.Atan2(d.x, d.z); }
+            foreach (var move in new[] { "LookParadeAndZoomOut", "RotateMoonsaltAroundPlayer" })
+            {
+                double start = Yaw();
+                cam.GetType().GetMethod(move, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(cam, new object[] { 24f });
+                game.Wait(4);
+                Assert.Equal(start, Yaw(), 3);
+            }
+        }
+
+        [Fact]
         public void TrickPointsFromFreeMovesAddUpAndClearATrickChallenge()
         {
             using var game = Play.StartBattle(() => SaveData.SetInt("playerLevel", 5));
@@ -90,6 +107,13 @@ namespace Parade.Tests
             Assert.True(game.Battle().trickPoint >= 30);
             Assert.True(SaveData.GetList("clearedTasks", new List<bool>())[0]);
             Assert.True(game.Find<ChallengeController>().clearedIcons[0].GetComponent<UnityEngine.UI.Canvas>().enabled);
+        }
+
+        [Fact]
+        public void RingoPlayedInBothHalvesOfThirtyTwoStepsIsATrick()
+        {
+            var half = new[] { 2, 0, 2, 0, 4, 6, 8, 0, 0, 0, 0, 0, 0, 0, 0, 0 };
+            Assert.Contains(AdlibChecker.Trick.Ringo, new AdlibChecker().CheckAdlib(half.Concat(half).ToArray()));
         }
 
         [Fact]

@@ -26,6 +26,19 @@ namespace Parade.Tests
         }
 
         [Fact]
+        public void OnABlindTurnTheDroneFliesInOverThePlayer()
+        {
+            using var game = Play.StartBattle();
+            game.Battle().turnNum = 16;
+            for (int f = 0; f < 1200 && game.Battle().battleState.Value != BattleState.EnemyPlaying; f++) Engine.Step();
+            var drone = game.Find<DroneController>();
+            Assert.Equal(Vector3.one, drone.droneBlinde.transform.localScale);
+            // 飛んできて、1 小節のあいだ留まる
+            game.Wait(4);
+            Assert.Equal(drone.Field<Vector3>("targetPos"), drone.droneBlinde.transform.localPosition);
+        }
+
+        [Fact]
         public void RatesFollowHowCloseToTheBeatTheInputIs()
         {
             using var game = Play.StartBattle();

@@ -43,6 +43,30 @@ namespace Parade.Tests
         }
 
         [Fact]
+        public void ATaskIsClearedOnlyByItsOwnCondition()
+        {
+            // レベル 13: 5 種類の動物は 2 つ目の課題ではない
+            using (var game = Play.StartBattle(() => SaveData.SetInt("playerLevel", 13)))
+            {
+                game.Wait(0.5f);
+                var challenges = game.Get<ChallengeManager>();
+                foreach (var id in game.Get<ResourceManager>().GetIdMembers().Take(5)) challenges.memberGetObserver.OnNext(id);
+                Assert.False(challenges.GetIsCleared()[1]);
+            }
+            // レベル 21: NiceBase のあと 24 拍のうちの NiceAccent だけ
+            using (var game = Play.StartBattle(() => SaveData.SetInt("playerLevel", 21)))
+            {
+                game.Wait(0.5f);
+                var challenges = game.Get<ChallengeManager>();
+                challenges.trickNameObserver.OnNext(AdlibChecker.Trick.NiceAccent);
+                Assert.False(challenges.GetIsCleared()[1]);
+                challenges.trickNameObserver.OnNext(AdlibChecker.Trick.NiceBase);
+                challenges.trickNameObserver.OnNext(AdlibChecker.Trick.NiceAccent);
+                Assert.True(challenges.GetIsCleared()[1]);
+            }
+        }
+
+        [Fact]
         public void TheProfileListsTheTasksWithClearedOnesStruckThrough()
         {
             using var game = new Game(() => { Game.TutorialDone(); SaveData.SetList("clearedTasks", new List<bool> { true, false, false }); });

@@ -21,6 +21,14 @@ namespace Parade.Tests
         }
 
         [Fact]
+        public void ASavedPlayerThatIsNoCharacterFallsBackToTheFirst()
+        {
+            using var game = new Game(() => { Game.TutorialDone(); SaveData.SetString("playerId", "nobody"); });
+            game.Wait(2.5f);
+            Assert.Equal("boy(Clone)", game.Find<PlayersManager>().GetPlayer().name);
+        }
+
+        [Fact]
         public void APaidPersonAsksTheStoreIsAnsweredUnpaidAndStaysLocked()
         {
             using var game = new Game(Game.TutorialDone);

@@ -82,7 +82,7 @@ public class AnimalController : MonoBehaviour
         gameManager.BeatCounter.Where(n => n % 8 == 0 && isPlayer).Subscribe(_ =>
         {
             actionCounter = 0;
-        });
+        }).AddTo(this);
 
         actionStream.Where(n => isPlayer).Subscribe(n=> { 
             if (n == 0)
@@ -137,7 +137,7 @@ public class AnimalController : MonoBehaviour
           {
               animator.speed = (GameManager.BPM / 60f);
           }
-      });
+      }).AddTo(this);
       StartCoroutine(StartDelay(0.1f + Random.value));
     }
     private IEnumerator StartDelay(float sec) {
@@ -374,7 +374,7 @@ public class AnimalController : MonoBehaviour
     {
         var sequence = DOTween.Sequence();
         Vector3 eye = transform.position+ Vector3.forward*40;
-        sequence.Append(transform.DOLocalRotateQuaternion(Quaternion.LookRotation(eye), 0.1f).SetEase(Ease.InOutCubic)
+        sequence.Append(transform.DOLocalRotateQuaternion(Quaternion.LookRotation(eye - transform.position), 0.1f).SetEase(Ease.InOutCubic)
             .OnComplete(() =>
             {
                 animator.speed = GameManager.BPM / 60f;

@@ -35,6 +35,7 @@ public class DroneController : MonoBehaviour
         {
             seq.Kill();
         }
+        seq = DOTween.Sequence();
 
         droneBlinde.transform.localScale = Vector3.one;
         droneBlinde.transform.position = firstPos;

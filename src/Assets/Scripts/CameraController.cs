@@ -93,7 +93,8 @@ public class CameraController : MonoBehaviour {
                 if (touches[0].phase == TouchPhase.Ended || touches[0].phase == TouchPhase.Canceled) {
                     GetComponent<UnityEngine.EventSystems.PhysicsRaycaster>().enabled = true;
                 }
-            });
+            })
+            .AddTo(this);
 
         // 初期位置にカメラを設置
         transform.position = new Vector3(80.05979f, 189.3522f, 111.3349f);
@@ -813,7 +814,7 @@ public class CameraController : MonoBehaviour {
             () => volX,
                 a => volX = a,
                 3, GameManager.TimePer16Beat * duration / 3)
-            .SetEase(Ease.InOutCubic).SetDelay(GameManager.TimePer16Beat * duration / 3)
+            .SetEase(Ease.InOutCubic).SetDelay(GameManager.TimePer16Beat * duration * 2 / 3)
             .OnUpdate(() => {
                 float addVol = volX - prevVolX;
                 this.transform.RotateAround(
@@ -980,7 +981,7 @@ public class CameraController : MonoBehaviour {
             () => volX,
                 a => volX = a,
                 3, GameManager.TimePer16Beat * duration / 3)
-            .SetEase(Ease.InOutCubic).SetDelay(GameManager.TimePer16Beat * duration / 3)
+            .SetEase(Ease.InOutCubic).SetDelay(GameManager.TimePer16Beat * duration * 2 / 3)
             .OnUpdate(() => {
                 float addVol = volX - prevVolX;
                 this.transform.RotateAround(

@@ -234,7 +234,7 @@ public class ChallengeManager : MonoBehaviour {
             // nicebase를 먼저, nicebase 판정 후 24박 안에 nice accent 판정 시
             var id = Camera.main.GetComponent<GameManager>().BeatCounter.Value;
             if (trick == Trick.NiceBase) { gottenTrickBeatIndex = id; }
-            if (trick == Trick.NiceAccent) { if (gottenTrickBeatIndex + 24 > id) { b = true; } }
+            if (trick == Trick.NiceAccent) { if (gottenTrickBeatIndex != int.MinValue && (id - gottenTrickBeatIndex + GameManager.BeatOfBGMLength) % GameManager.BeatOfBGMLength < 24) { b = true; } }
         }
         if (level == 22 && !clearedTasks[1]) {
             var id = Camera.main.GetComponent<GameManager>().BeatCounter.Value;
@@ -324,7 +324,7 @@ public class ChallengeManager : MonoBehaviour {
         if (level == 18 && !clearedTasks[1] && showedAnimation != null && showedAnimation[0] == 1 && showedAnimation[1] >= 2 && id == kitchenEnemyIDs[1]) { b = true; } // kitchen2 materials
         if (level == 19 && !clearedTasks[1] && showedAnimation != null && showedAnimation[0] == 2 && showedAnimation[1] >= 2 && id == parkEnemyIDs[1]) { b = true; } // park2 outdoor
         if (level == 23 && !clearedTasks[1] && showedAnimation != null && showedAnimation[0] == 0 && showedAnimation[1] >= 3) { if (!gottenEnemys1.Contains(id)) { gottenEnemys1.Add(id); } } // cityStreet3
-        if (gottenEnemys1.Count() == 5) { b = true; }
+        if (level == 23 && gottenEnemys1.Count() == 5) { b = true; }
         if (level == 28 && !clearedTasks[1] && showedAnimation != null && showedAnimation[0] == 2 && showedAnimation[1] >= 4) { gottenEnemy = id; } // employee - boneCollector
         if (level == 28 && !clearedTasks[1] && showedAnimation != null && showedAnimation[0] == 2 && showedAnimation[1] >= 4 && id == parkEnemyIDs[3] && gottenTrick.Contains(Trick.Break)) { b = true; }
         else if (level == 28 && !clearedTasks[1]) { gottenTrick.Clear(); }
@@ -638,7 +638,7 @@ public class ChallengeManager : MonoBehaviour {
         gottenBonusCoin = 0;
         ignoreNum = 0;
         gottenTrickNum = 0;
-        gottenTrickBeatIndex = 0;
+        gottenTrickBeatIndex = int.MinValue;
         gottenCoin = 0;
         keepGottenPoint = 0;
     }

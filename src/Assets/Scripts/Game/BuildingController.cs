@@ -166,6 +166,7 @@ public class BuildingController : MonoBehaviour
         {
             Destroy(transform.GetChild(i).gameObject);
         }
+        moveDirections.Clear();
         InstantiateBuildings();
 
         if (SaveData.GetInt("stageIndex") == 0)

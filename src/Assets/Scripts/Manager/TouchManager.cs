@@ -99,7 +99,7 @@ public class TouchManager : MonoBehaviour
                         }
                     }
 
-                    if (touch.phase == TouchPhase.Ended)
+                    if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
                     {
                         isTouched[touch.fingerId] = false;
                         isTouchedChara[touch.fingerId] = false;

@@ -381,7 +381,7 @@ public class ScreenController : MonoBehaviour {
 		// どの建築物と購入できるか
 		bool showBalloneCan = false;
 		var keys = resourceMAnager.GetIdBuildings ();
-		SetArrowDifficulty (SaveData.GetInt ("difficulty", 0));
+		SetArrowDifficulty (SaveData.GetInt ("difficulty", 1));
 		for (int i = 0; i < keys.Length; i++) {
 			var d = SaveData.GetClass<ListItemData> (keys [i], new ListItemData ());
 			if (!d.isUnlockBuilding && d.cost < Camera.main.GetComponent<PointManager>().CoinOwned.Value) {

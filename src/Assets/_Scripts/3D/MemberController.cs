@@ -40,7 +40,7 @@ public class MemberController : MonoBehaviour
         playersManager.playerChanged
             .Subscribe(go =>
                 player = go
-            );
+            ).AddTo(this);
 
         memberIds = Camera.main.GetComponent<ResourceManager>().GetIdMembers();
         preMemberDic = Camera.main.GetComponent<ResourceManager>().GetPreMemberDictionary();

@@ -18,7 +18,7 @@ public class ObstacleController : MonoBehaviour
         playersManager.playerChanged
             .Subscribe(go =>
                 player = go
-            );
+            ).AddTo(this);
 
         IsUFOReachPlayer = ufo.GetComponent<UFOController>().IsReachPlayer;
         IsUFOOverPlayer = ufo.GetComponent<UFOController>().IsOverPlayer;

@@ -278,7 +278,7 @@ public class BattleManager : MonoBehaviour
             }
 
             challengeManager.coinGetObserver.OnNext(battleData.coinCounterWithoutBonus);
-            if(battleData.battleState.Value == BattleState.Bonus && battleData.bonusIndexFirst <= n && n< battleData.bonusIndexLast)
+            if(battleData.battleState.Value == BattleState.Bonus && (battleData.bonusIndexFirst <= battleData.bonusIndexLast ? battleData.bonusIndexFirst <= n && n< battleData.bonusIndexLast : battleData.bonusIndexFirst <= n || n< battleData.bonusIndexLast))
             {
                 challengeManager.bonusCoinObserver.OnNext(Unit.Default);
             }
@@ -1443,7 +1443,7 @@ public class BattleManager : MonoBehaviour
             firstBeat += 32 - gameManager.BeatCounter.Value % 16;
             firstPosZ = battleData.playerPosZOfEvery16 + 32f * GameManager.TimePer16Beat * GameManager.WalkSpeed.Value;
         }
-        battleData.bonusIndexFirst = firstBeat;
+        battleData.bonusIndexFirst = firstBeat % GameManager.BeatOfBGMLength;
         int usualLastIndex = firstBeat + bonusLength + 8;
         battleData.bonusIndexLast = usualLastIndex < GameManager.BeatOfBGMLength ? usualLastIndex : usualLastIndex - GameManager.BeatOfBGMLength;
 

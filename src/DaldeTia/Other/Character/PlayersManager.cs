@@ -36,12 +36,13 @@ public class PlayersManager : MonoBehaviour
         int counter = 0;
         int chooseTimeCounter = 0;
 
-        bool isFirstTouch = false;
+        bool isFirstTouch = true;
 
         touchManager.swipeHorizontalStream.Where (n => n == 4 || n == 6).Where(_ => gameManager.gameState.Value == GameState.Idle && SaveData.GetInt ("isTutorialDone", 0) == 0).Subscribe (n => {
             if (isFirstTouch)
             {
                 AnalyticsEvent.FirstInteraction (null);
+                isFirstTouch = false;
             }
 
             if (n == 4)
@@ -112,7 +113,7 @@ public class PlayersManager : MonoBehaviour
             }
         }
 
-        if(transform.childCount == 0)
+        if(transform.childCount == 1) // the old player is a child until the frame ends
         {
            player = Instantiate (characters[0], pos, Quaternion.identity, transform);
 

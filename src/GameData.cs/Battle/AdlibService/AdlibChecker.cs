@@ -89,6 +89,11 @@ public class AdlibChecker
     {
         List<Trick> tricks = new List<Trick>();
 
+        if (IsNiceStart(beats))
+        {
+            tricks.Add(Trick.NiceStart);
+        }
+
         if (IsNiceAccent(beats))
         {
             tricks.Add(Trick.NiceAccent);
@@ -456,11 +461,11 @@ public class AdlibChecker
                     {
                         if (beats[6] == 8 && beats[16] == 2 && beats[18] == 2)
                         {
-                            if (beats[20] == 4 || beats[22] == 6)
+                            if (beats[20] == 4 || beats[20] == 6)
                             {
-                                if (beats[23] == 4 || beats[23] == 6)
+                                if (beats[21] == 4 || beats[21] == 6)
                                 {
-                                    if (beats[24] == 8)
+                                    if (beats[22] == 8)
                                     {
                                         shouldAddTrick = true;
                                     }
