@@ -56,6 +56,7 @@ public class CharacterSelectController : MonoBehaviour
 
 	public void ShowCharacterSelect()
 	{
+		DOTween.Kill(this);
 		GetComponent<Canvas>().enabled = true;
 		popup.GetComponent<RectTransform> ().localScale = Vector3.one *0.9f;
 		GetComponent<CanvasGroup> ().alpha = 0f;
@@ -72,10 +73,10 @@ public class CharacterSelectController : MonoBehaviour
 	{
 		DOTween.To (() => GetComponent<CanvasGroup> ().alpha,
 			size => GetComponent<CanvasGroup> ().alpha = size,
-			0f, 0.3f);
+			0f, 0.3f).SetId (this);
 		DOTween.To (() => popup.GetComponent<RectTransform> ().localScale,
 			size => popup.GetComponent<RectTransform> ().localScale = size,
-			Vector3.one*0.9f, 0.5f).SetEase (Ease.OutCubic).OnComplete (() => {
+			Vector3.one*0.9f, 0.5f).SetEase (Ease.OutCubic).SetId (this).OnComplete (() => {
 				GetComponent<Canvas>().enabled = false;
 			});
 	}

@@ -55,8 +55,8 @@ public static class SaveToCloud
     // どちらを使うか選んだ時（クラウドにデータがなければすぐ）から Google Play に預ける
     public static void UseCloudData()
     {
-        PlayerPrefs.SetInt("saveInGooglePlay", 1);
         Open(game => Read(game, data => {
+            PlayerPrefs.SetInt("saveInGooglePlay", 1);
             TakeCloudData(data);
             if (settingController != null)
             {
@@ -92,12 +92,35 @@ public static class SaveToCloud
                 {
                     opened(game);
                 }
+                else
+                {
+                    Failed(status);
+                }
             });
     }
 
     static void Read(ISavedGameMetadata game, Action<byte[]> read)
     {
-        PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, (status, data) => read(status == SavedGameRequestStatus.Success ? data : new byte[0]));
+        PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, (status, data) => {
+            if (status == SavedGameRequestStatus.Success)
+            {
+                read(data);
+            }
+            else
+            {
+                Failed(status);
+            }
+        });
+    }
+
+    // 開けない・読めない時: どちらのデータも上書きせず、設定のボタンは今の選択に戻す
+    static void Failed(SavedGameRequestStatus status)
+    {
+        Debug.LogWarning("cloud save: " + status);
+        if (settingController != null)
+        {
+            settingController.GPSButtonSignIn(PlayerPrefs.GetInt("saveInGooglePlay", 0) == 0);
+        }
     }
 
     static void TakeCloudData(byte[] data)

@@ -46,6 +46,23 @@ namespace Parade.Tests
         }
 
         [Fact]
+        public void APhotoTakenAfterTurningFromLandscapeToPortraitFitsItsTexture()
+        {
+            (Screen.width, Screen.height) = (1334, 750);
+            try
+            {
+                using var game = Play.StartBattle();
+                (Screen.width, Screen.height) = (750, 1334);
+                game.RepeatPattern();
+                game.Do("wait 2.5\nclick shotButton\nwait 1");
+                var photo = game.Find<PopupController>().photoSuccess.faceImage.sprite;
+                Assert.Equal((750f, 750f), (photo.rect.width, photo.rect.height));
+                Assert.Equal(750, photo.texture.width);
+            }
+            finally { (Screen.width, Screen.height) = (750, 1334); }
+        }
+
+        [Fact]
         public void RepeatCatchesOfAnOwnedAnimalCountTowardsOwningAnother()
         {
             var ids = new[] { "Penguin", "Dog", "Cat" };

@@ -93,11 +93,17 @@ namespace Parade.Tests
         [Fact]
         public void WithTheCoinDoublerEachCoinCountsTwice()
         {
-            using var game = Play.StartBattle(() => SaveData.SetList("purchasedShopItem", new List<string> { "coindoubler" }));
+            using var game = Play.StartBattle(() => { SaveData.SetList("purchasedShopItem", new List<string> { "coindoubler" }); SaveData.SetInt("playerLevel", 3); });
             int coinsBefore = game.Get<PointManager>().CoinOwned.Value;
             for (int i = 0; i < 4 && game.Battle().coinCounter.Value == 0; i++) game.PlayTurns(1);
             Assert.Equal(2, game.Battle().coinCounter.Value);
             Assert.Equal(coinsBefore + 2, game.Get<PointManager>().CoinOwned.Value);
+            // 結果の広告（レベル 3: コインで課題がそろわず、結果が出る）: 倍にしたコインがもう一度入る
+            for (int f = 0; f < 3600 && !game.Shown("gameOver") && !game.Shown("Result"); f++) Engine.Step();
+            game.Do("click gameoverEndButton\nwait 3");
+            int owned = game.Get<PointManager>().CoinOwned.Value, got = game.Find<ResultController>().Field<int>("gotCoinNum");
+            game.Do("click coinsButton\nwait 4");
+            Assert.Equal(owned + 2 * got, game.Get<PointManager>().CoinOwned.Value);
         }
     }
 }

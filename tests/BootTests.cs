@@ -30,7 +30,7 @@ namespace Parade.Tests
                 Game.TutorialDone();
                 SaveData.SetFloat("volumeSE", 0.5f);
                 SaveData.SetFloat("volumeBGM", 0.25f);
-                SaveData.SetString("lastChangeStageTime", (DateTime.Now - TimeSpan.FromHours(4)).ToString());
+                SaveData.SetString("lastChangeStageTime", (DateTime.Now - TimeSpan.FromHours(4)).ToString(System.Globalization.CultureInfo.InvariantCulture));
             });
             game.Wait(2.5f);
             var mixer = game.Get<GameManager>().audioMixer;

@@ -29,7 +29,7 @@ namespace Parade.Tests
         public void TheStageChangesForCoinsOrForAnAd()
         {
             using var game = new Game(() => { Game.TutorialDone(); SaveData.SetInt("coinOwned", 1500); });
-            game.Do("wait 2.5\nclick landscapeButton\nwait 2.5\nclick buttonChangeStage\nwait 1\nclick StageSelectItem#2/payCoinButton\nwait 1");
+            game.Do("wait 2.5\nclick landscapeButton\nwait 2.5\nclick buttonChangeStage\nwait 1\nclick StageSelectItem#2/payCoinButton\nclick StageSelectItem#2/payCoinButton\nwait 1");
             Assert.Equal(1, SaveData.GetInt("stageIndex"));
             Assert.Equal(500, game.Get<PointManager>().CoinOwned.Value);
             Assert.Equal(new[] { "Pans" }, Street(game));

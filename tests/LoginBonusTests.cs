@@ -13,7 +13,7 @@ namespace Parade.Tests
         {
             Game.TutorialDone();
             SaveData.SetClass("Dog", new ListItemData { ownedNum = 4 });
-            SaveData.SetString("lastBonusTime", (DateTime.Now - TimeSpan.FromMinutes(60)).ToString());
+            SaveData.SetString("lastBonusTime", (DateTime.Now - TimeSpan.FromMinutes(60)).ToString(System.Globalization.CultureInfo.InvariantCulture));
         });
 
         [Fact]

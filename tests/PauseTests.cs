@@ -48,8 +48,8 @@ namespace Parade.Tests
             game.Do("wait 2.5\nclick profileButton\nwait 1");
             Assert.True(game.Shown("Profile"));
             game.Do("pause");
-            SaveData.SetString("lastPauseTime", (DateTime.Now - TimeSpan.FromMinutes(11)).ToString());
-            SaveData.SetString("lastChangeStageTime", (DateTime.Now - TimeSpan.FromHours(4)).ToString());
+            SaveData.SetString("lastPauseTime", (DateTime.Now - TimeSpan.FromMinutes(11)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            SaveData.SetString("lastChangeStageTime", (DateTime.Now - TimeSpan.FromHours(4)).ToString(System.Globalization.CultureInfo.InvariantCulture));
             game.Do("resume\nwait 1");
             Assert.False(game.Shown("Profile"));
             Assert.True(game.Shown("homeUI"));

@@ -41,8 +41,15 @@ namespace Parade.Tests
             Assert.Equal("(earnByAdButton is not shown)\n", game.Do("wait 2.5\nclick earnByAdButton"));
             game.Do("click memberButton\nwait 1.5\nclick earnByAdButton\nwait 4");
             Assert.Equal(2000, game.Get<PointManager>().CoinOwned.Value);
-            game.Do("back\nwait 1\nclick memberButton\nwait 1.5\nclick earnByAdButton\nwait 4");
-            Assert.Equal(2000, game.Get<PointManager>().CoinOwned.Value);
+            // 端末の地域が変わっても、1 時間は待つ
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                game.Do("back\nwait 1\nclick memberButton\nwait 1.5\nclick earnByAdButton\nwait 4");
+                Assert.Equal(2000, game.Get<PointManager>().CoinOwned.Value);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         }
     }
 }

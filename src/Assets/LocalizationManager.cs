@@ -127,6 +127,7 @@ public class LocalizationManager : MonoBehaviour
       while (!reader.isDone) {}
       
       string jsonString = reader.text;
+      reader.Dispose();
       if(jsonString != null){
             LocalizationData loadedData = JsonUtility.FromJson<LocalizationData>(jsonString);
             localizedText.Clear();//for redraw when small existing language

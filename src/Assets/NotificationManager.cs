@@ -19,6 +19,7 @@ public class NotificationManager : MonoBehaviour
         else if (instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
         // Set NotificationManager to not be destroyed when reloading scene.

@@ -154,6 +154,7 @@ public class CameraModeController : MonoBehaviour
     {
         yield return new WaitForEndOfFrame();
 
+        Destroy(photoTexture);
         photoTexture = new Texture2D(Screen.width, Screen.height);
         photoTexture.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
         photoTexture.Apply();

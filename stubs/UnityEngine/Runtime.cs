@@ -164,10 +164,11 @@ namespace UnityEngine
         }
     }
 
-    public class WWW
+    public class WWW : IDisposable
     {
         public string text { get; private set; }
         public bool isDone => true;
+        public void Dispose() { }
         public WWW(string url)
         {
             string path = url;

@@ -33,7 +33,7 @@ public class PageScrollRect : ScrollRect
 			}
 		}
 
-		if(pageIndex != prevPageIndex) {
+		if(Mathf.Clamp(pageIndex, -2, 0) != prevPageIndex) {
 			TapticPlugin.TapticManager.Selection();
 		}
 

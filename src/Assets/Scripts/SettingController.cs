@@ -200,7 +200,7 @@ public class SettingController : MonoBehaviour
 				TapticManager.Impact(ImpactFeedback.Light);
 			});
 
-			textLevel.text = SaveData.GetInt("playerLevel", 0).ToString();
+			textLevel.text = (SaveData.GetInt("playerLevel", 0) + 1).ToString();
 			sliderLevel.value = SaveData.GetInt("playerLevel", 0) / 30f;
 			sliderLevel.onValueChanged.AddListener((float a) => {
 				int t2 = Mathf.FloorToInt(sliderLevel.value * 30f);

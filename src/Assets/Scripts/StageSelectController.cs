@@ -136,6 +136,11 @@ public class StageSelectController : MonoBehaviour
 
 	private void TapPayCoinButton(GameObject item)
 	{
+		// 消える間にもう一度押されても、今のステージや足りないコインでは払わない
+		if (coinToChange > pointManager.CoinOwned.Value || SaveData.GetInt("stageIndex", 0) == item.GetComponent<StageSelectItemController>().GetStageIndex())
+		{
+			return;
+		}
 		pointManager.CoinOwned.Value-= coinToChange;
 
 		ChangeStage(item.GetComponent<StageSelectItemController>().GetStageIndex());

@@ -53,7 +53,7 @@ public class TakePictureController : MonoBehaviour
             // 回転対応用
 			photoTextureVertical = new Texture2D(Screen.height, Screen.height);
 			photoTextureHorizontal = new Texture2D(Screen.height - screenBottomOffset, Screen.height - screenBottomOffset);
-			capturedRectVertical = new Rect(0, (Screen.height - screenBottomOffset - Screen.width) / 2 + screenBottomOffset, Screen.width, Screen.width);
+			capturedRectVertical = new Rect(0, (Screen.width - screenBottomOffset - Screen.height) / 2 + screenBottomOffset, Screen.height, Screen.height);
 			capturedRectHorizontal = new Rect(Screen.width / 2 - (Screen.height - screenBottomOffset) / 2, screenBottomOffset, Screen.height - screenBottomOffset, Screen.height - screenBottomOffset);
 			capturedRectForSpriteVertical = new Rect(0, 0, capturedRectVertical.width, capturedRectVertical.height);
 			capturedRectForSpriteHorizontal = new Rect(0, 0, capturedRectHorizontal.width, capturedRectHorizontal.height);
@@ -77,6 +77,7 @@ public class TakePictureController : MonoBehaviour
 		yield return null;
 
 		GetComponent<Canvas>().enabled = true;
+        Destroy(photo);
         if (Screen.width < Screen.height)
         {
 			photo = Sprite.Create(photoTextureVertical, capturedRectForSpriteVertical, Vector2.zero);

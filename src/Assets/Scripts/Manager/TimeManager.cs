@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class TimeManager : MonoBehaviour
@@ -8,21 +9,21 @@ public class TimeManager : MonoBehaviour
     public void SaveLastBonusTime()
     {
         var now = DateTime.Now;
-        string nowString = now.ToString();
+        string nowString = now.ToString(CultureInfo.InvariantCulture);
         SaveData.SetString("lastBonusTime", nowString);
     }
 
     public void SaveLastPauseTime()
     {
         var now = DateTime.Now;
-        string nowString = now.ToString();
+        string nowString = now.ToString(CultureInfo.InvariantCulture);
         SaveData.SetString("lastPauseTime", nowString);
     }
 
     public TimeSpan GetTimeFromLastBonus()
     {
-        string lastLoginTimeString = SaveData.GetString("lastBonusTime", DateTime.Now.ToString());
-        var lastLoginTime = DateTime.Parse(lastLoginTimeString);
+        string lastLoginTimeString = SaveData.GetString("lastBonusTime", DateTime.Now.ToString(CultureInfo.InvariantCulture));
+        var lastLoginTime = DateTime.Parse(lastLoginTimeString, CultureInfo.InvariantCulture);
         DateTime now = DateTime.Now;
         TimeSpan timeFromLastLogin = now - lastLoginTime;
         if (TimeSpan.FromHours(maxTimeLoginBonus) < timeFromLastLogin)
@@ -32,8 +33,8 @@ public class TimeManager : MonoBehaviour
 
     public TimeSpan GetTimeFromLastPause()
     {
-        string lastLoginTimeString = SaveData.GetString("lastPauseTime", DateTime.Now.ToString());
-        var lastLoginTime = DateTime.Parse(lastLoginTimeString);
+        string lastLoginTimeString = SaveData.GetString("lastPauseTime", DateTime.Now.ToString(CultureInfo.InvariantCulture));
+        var lastLoginTime = DateTime.Parse(lastLoginTimeString, CultureInfo.InvariantCulture);
         DateTime now = DateTime.Now;
         TimeSpan timeFromLastLogin = now - lastLoginTime;
         return timeFromLastLogin;
@@ -48,14 +49,14 @@ public class TimeManager : MonoBehaviour
     public void SaveChangeStageTime()
     {
         var now = DateTime.Now;
-        string nowString = now.ToString();
+        string nowString = now.ToString(CultureInfo.InvariantCulture);
         SaveData.SetString("lastChangeStageTime", nowString);
     }
 
     public TimeSpan GetTimeToNexchange()
     {
-        string lastLoginTimeString = SaveData.GetString("lastChangeStageTime", DateTime.Now.ToString());
-        var lastLoginTime = DateTime.Parse(lastLoginTimeString);
+        string lastLoginTimeString = SaveData.GetString("lastChangeStageTime", DateTime.Now.ToString(CultureInfo.InvariantCulture));
+        var lastLoginTime = DateTime.Parse(lastLoginTimeString, CultureInfo.InvariantCulture);
         DateTime now = DateTime.Now;
         TimeSpan timeToChange = now - lastLoginTime;
         return TimeSpan.FromHours(maxTimeLoginBonus) - timeToChange;
@@ -64,14 +65,14 @@ public class TimeManager : MonoBehaviour
     public void SaveGetCoinAdTime()
     {
         var now = DateTime.Now;
-        string nowString = now.ToString();
+        string nowString = now.ToString(CultureInfo.InvariantCulture);
         SaveData.SetString("lastGetCoinTime", nowString);
     }
 
     public TimeSpan GetTimeToGetCoinAd()
     {
-        string lastLoginTimeString = SaveData.GetString("lastGetCoinTime", (DateTime.Now - TimeSpan.FromHours(3)).ToString());
-        var lastLoginTime = DateTime.Parse(lastLoginTimeString);
+        string lastLoginTimeString = SaveData.GetString("lastGetCoinTime", (DateTime.Now - TimeSpan.FromHours(3)).ToString(CultureInfo.InvariantCulture));
+        var lastLoginTime = DateTime.Parse(lastLoginTimeString, CultureInfo.InvariantCulture);
         DateTime now = DateTime.Now;
         TimeSpan timeToGetCoinAd = now - lastLoginTime;
         return TimeSpan.FromMinutes(60) - timeToGetCoinAd;

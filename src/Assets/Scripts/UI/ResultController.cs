@@ -322,7 +322,7 @@ public class ResultController : MonoBehaviour {
         int multipleRate = 2;
         pointManager.CoinOwned.Value += gotCoinNum;
         if (SaveData.GetList<string>("purchasedShopItem", new List<string>()).Contains("coindoubler")) {
-            pointManager.CoinOwned.Value += gotCoinNum * 2;
+            pointManager.CoinOwned.Value += gotCoinNum;
         }
 
         int coin = gotCoinNum;

@@ -722,6 +722,9 @@ public class ScreenController : MonoBehaviour {
 	}
 	public void ShowAndHideChallengeUI(string[] text, bool[] isCleared) {
 		challengeController.ShowChallenge (text, isCleared);
+		if (delayChallengeHide != null) {
+			StopCoroutine (delayChallengeHide);
+		}
 		delayChallengeHide = DelayHideUI ();
 		StartCoroutine (delayChallengeHide);
 	}
