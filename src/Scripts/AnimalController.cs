@@ -49,7 +49,7 @@ public class AnimalController : MonoBehaviour
 
         touchManager.swipeStream
         .Where(n => n == 2) //Kick
-        .Where(_update => SaveData.GetInt("difficulty", 1) != 0 &&gameManager.gameState.Value!=GameState.Stop && isPlayer)
+        .Where(_ => SaveData.GetInt("difficulty", 1) != 0 &&gameManager.gameState.Value!=GameState.Stop && isPlayer)
         .Subscribe(n =>
         {
             PlayKick();
@@ -57,7 +57,7 @@ public class AnimalController : MonoBehaviour
         .AddTo(this);
         touchManager.swipeStream
             .Where(n => (n == 4 || n == 6)) //Hihat
-            .Where(_update => SaveData.GetInt("difficulty", 1) != 0 &&gameManager.gameState.Value!=GameState.Stop && isPlayer)
+            .Where(_ => SaveData.GetInt("difficulty", 1) != 0 &&gameManager.gameState.Value!=GameState.Stop && isPlayer)
             .Subscribe(n =>
             {
                 PlayHihat(n == 4 ? -1 : 1);
@@ -69,7 +69,7 @@ public class AnimalController : MonoBehaviour
             .AddTo(this);
         touchManager.swipeStream
             .Where(n => n == 8) //snare
-            .Where(_update => SaveData.GetInt("difficulty", 1) != 0 &&gameManager.gameState.Value!=GameState.Stop && isPlayer)
+            .Where(_ => SaveData.GetInt("difficulty", 1) != 0 &&gameManager.gameState.Value!=GameState.Stop && isPlayer)
             .Subscribe(n =>
             {
                 PlaySnare();

@@ -52,9 +52,9 @@ public class AudioManager : MonoBehaviour
         {
             for (int j = 0; j < 2; j++)
             {
-                GameObject guyoung = new GameObject("AudioPlayer");
-                guyoung.transform.parent = gameObject.transform;
-                buildingAS[i, j] = guyoung.AddComponent<AudioSource>();
+                GameObject instrumentObj = new GameObject("AudioPlayer");
+                instrumentObj.transform.parent = gameObject.transform;
+                buildingAS[i, j] = instrumentObj.AddComponent<AudioSource>();
                 if (j == 0)
                 {
                     buildingAS[i, j].clip = clipInstrumentDictionary1[s[i]];
@@ -71,53 +71,53 @@ public class AudioManager : MonoBehaviour
         baseBuildingAS = new AudioSource[2];
         for (int i=0;i<2;i++)
         {
-            GameObject guyoung = new GameObject("AudioPlayer");
-            guyoung.transform.parent = gameObject.transform;
-            baseBuildingAS[i] = guyoung.AddComponent<AudioSource>();
+            GameObject baseObj = new GameObject("AudioPlayer");
+            baseObj.transform.parent = gameObject.transform;
+            baseBuildingAS[i] = baseObj.AddComponent<AudioSource>();
             baseBuildingAS[i].clip = baseClips[index*2+i];
             baseBuildingAS[i].Stop();
             baseBuildingAS[i].volume = 1;
             baseBuildingAS[i].outputAudioMixerGroup = audioMixerGroupBGM;
         }
-        GameObject fffyoung = new GameObject("AudioPlayer");
-        fffyoung.transform.parent = gameObject.transform;
-        ssSource = fffyoung.AddComponent<AudioSource>();
+        GameObject stopScratchObj = new GameObject("AudioPlayer");
+        stopScratchObj.transform.parent = gameObject.transform;
+        ssSource = stopScratchObj.AddComponent<AudioSource>();
         ssSource.clip = stopScratch;
         ssSource.outputAudioMixerGroup = audioMixerGroupFX;
 
-        GameObject fffffyoung = new GameObject("AudioPlayer");
-        fffffyoung.transform.parent = gameObject.transform;
-        cheersAS = fffyoung.AddComponent<AudioSource>();
+        GameObject cheersObj = new GameObject("AudioPlayer");
+        cheersObj.transform.parent = gameObject.transform;
+        cheersAS = stopScratchObj.AddComponent<AudioSource>();
         cheersAS.volume = 0.5f;
         cheersAS.clip = cheers;
         cheersAS.outputAudioMixerGroup = audioMixerGroupFX;
 
-        GameObject ffffffyoung = new GameObject("AudioPlayer");
-        ffffffyoung.transform.parent = gameObject.transform;
-        clapAS = fffyoung.AddComponent<AudioSource>();
+        GameObject clapObj = new GameObject("AudioPlayer");
+        clapObj.transform.parent = gameObject.transform;
+        clapAS = stopScratchObj.AddComponent<AudioSource>();
         clapAS.volume = 0.4f;
         clapAS.clip = claps[0];
         clapAS.outputAudioMixerGroup = audioMixerGroupFX;
 
-        GameObject fffffffyoung = new GameObject("AudioPlayer");
-        fffffffyoung.transform.parent = gameObject.transform;
-        successClapAS = fffyoung.AddComponent<AudioSource>();
+        GameObject successClapObj = new GameObject("AudioPlayer");
+        successClapObj.transform.parent = gameObject.transform;
+        successClapAS = stopScratchObj.AddComponent<AudioSource>();
         successClapAS.volume = 1f;
         successClapAS.clip = successClap;
         successClapAS.outputAudioMixerGroup = audioMixerGroupFX;
 
-        GameObject ggffffyoung = new GameObject("AudioPlayer");
-        ggffffyoung.transform.parent = gameObject.transform;
-        shutterAS = ggffffyoung.AddComponent<AudioSource>();
+        GameObject shutterObj = new GameObject("AudioPlayer");
+        shutterObj.transform.parent = gameObject.transform;
+        shutterAS = shutterObj.AddComponent<AudioSource>();
         shutterAS.clip = shutterClip;
         shutterAS.outputAudioMixerGroup = audioMixerGroupFX;
 
         scratchClips = new AudioClip[]{scratch1,scratch2,scratch3,scratch4};
         for (int i = 0; i < scratchClips.Length; i++)
         {
-            GameObject guyoung = new GameObject("AudioPlayer");
-            guyoung.transform.parent = gameObject.transform;
-            scratchAS[i] = guyoung.AddComponent<AudioSource>();
+            GameObject scratchObj = new GameObject("AudioPlayer");
+            scratchObj.transform.parent = gameObject.transform;
+            scratchAS[i] = scratchObj.AddComponent<AudioSource>();
             scratchAS[i].clip = scratchClips[i];
             scratchAS[i].Stop();
             scratchAS[i].volume = 0.5f;

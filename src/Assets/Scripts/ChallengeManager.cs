@@ -289,14 +289,14 @@ public class ChallengeManager : MonoBehaviour {
         bool c = false;
 
         if (0 < level && level < 4) {
-            string a = string.Empty;
-            string w = string.Empty;
-            if (level == 1) { a = cityEnemyIDs[0]; w = cityEnemyIDs[1]; }
-            if (level == 2) { a = kitchenEnemyIDs[0]; w = kitchenEnemyIDs[1]; }
-            if (level == 3) { a = parkEnemyIDs[0]; w = parkEnemyIDs[1]; }
+            string firstEnemy = string.Empty;
+            string secondEnemy = string.Empty;
+            if (level == 1) { firstEnemy = cityEnemyIDs[0]; secondEnemy = cityEnemyIDs[1]; }
+            if (level == 2) { firstEnemy = kitchenEnemyIDs[0]; secondEnemy = kitchenEnemyIDs[1]; }
+            if (level == 3) { firstEnemy = parkEnemyIDs[0]; secondEnemy = parkEnemyIDs[1]; }
 
-            if (gottenEnemy == string.Empty) { if (id == a || id == w) { gottenEnemy = id; } }
-            if (gottenEnemy != string.Empty && gottenEnemy != id) { if (id == a || id == w) { c = true; gottenEnemy = string.Empty; } }
+            if (gottenEnemy == string.Empty) { if (id == firstEnemy || id == secondEnemy) { gottenEnemy = id; } }
+            if (gottenEnemy != string.Empty && gottenEnemy != id) { if (id == firstEnemy || id == secondEnemy) { c = true; gottenEnemy = string.Empty; } }
         }
         else if (level < 13) {
             if (level % 3 == 1 && id == cityEnemyIDs[Mathf.FloorToInt(((float)(level + 2)) / 3)]) { c = true; }

@@ -78,23 +78,21 @@ public class RecordManager : MonoBehaviour
             itemData.score = temporaryScore;
             SaveData.SetClass<ListItemData> (recordId, itemData);
 
-            int[] arr2 = temporaryScore;
-
-            string txt2Mod = "new int[] {" + arr2[16] + ", " + arr2[17] + ", " + arr2[18] + ", " + arr2[19] + ", " + arr2[20] + ", " + arr2[21] + ", " + arr2[22] + ", " + arr2[23] + "},";
-            string txt1Mod = "new int[] {" + arr2[16] + ", " + arr2[17] + ", " + arr2[18] + ", " + arr2[19] + ", " + arr2[20] + ", " + arr2[21] + ", " + arr2[22] + ", " + arr2[23] + ", " + arr2[24] + ", " + arr2[25] + ", " + arr2[26] + ", " + arr2[27] + ", " + arr2[28] + ", " + arr2[29] + ", " + arr2[30] + ", " + arr2[31] + "},";
-            string txt2 = "new int[] {" + arr2[0] + ", " + arr2[1] + ", " + arr2[2] + ", " + arr2[3] + ", " + arr2[4] + ", " + arr2[5] + ", " + arr2[6] + ", " + arr2[7] + "," + arr2[8] + ", " + arr2[9] + ", " + arr2[10] + ", " + arr2[11] + ", " + arr2[12] + ", " + arr2[13] + ", " + arr2[14] + ", " + arr2[15] + ", " + arr2[16] + ", " + arr2[17] + ", " + arr2[18] + ", " + arr2[19] + ", " + arr2[20] + ", " + arr2[21] + ", " + arr2[22] + ", " + arr2[23] + ", " + arr2[24] + ", " + arr2[25] + ", " + arr2[26] + ", " + arr2[27] + ", " + arr2[28] + ", " + arr2[29] + ", " + arr2[30] + ", " + arr2[31] + "},";
+            string txtEasy = "new int[] {" + temporaryScore[16] + ", " + temporaryScore[17] + ", " + temporaryScore[18] + ", " + temporaryScore[19] + ", " + temporaryScore[20] + ", " + temporaryScore[21] + ", " + temporaryScore[22] + ", " + temporaryScore[23] + "},";
+            string txtNormal = "new int[] {" + temporaryScore[16] + ", " + temporaryScore[17] + ", " + temporaryScore[18] + ", " + temporaryScore[19] + ", " + temporaryScore[20] + ", " + temporaryScore[21] + ", " + temporaryScore[22] + ", " + temporaryScore[23] + ", " + temporaryScore[24] + ", " + temporaryScore[25] + ", " + temporaryScore[26] + ", " + temporaryScore[27] + ", " + temporaryScore[28] + ", " + temporaryScore[29] + ", " + temporaryScore[30] + ", " + temporaryScore[31] + "},";
+            string txtHard = "new int[] {" + temporaryScore[0] + ", " + temporaryScore[1] + ", " + temporaryScore[2] + ", " + temporaryScore[3] + ", " + temporaryScore[4] + ", " + temporaryScore[5] + ", " + temporaryScore[6] + ", " + temporaryScore[7] + "," + temporaryScore[8] + ", " + temporaryScore[9] + ", " + temporaryScore[10] + ", " + temporaryScore[11] + ", " + temporaryScore[12] + ", " + temporaryScore[13] + ", " + temporaryScore[14] + ", " + temporaryScore[15] + ", " + temporaryScore[16] + ", " + temporaryScore[17] + ", " + temporaryScore[18] + ", " + temporaryScore[19] + ", " + temporaryScore[20] + ", " + temporaryScore[21] + ", " + temporaryScore[22] + ", " + temporaryScore[23] + ", " + temporaryScore[24] + ", " + temporaryScore[25] + ", " + temporaryScore[26] + ", " + temporaryScore[27] + ", " + temporaryScore[28] + ", " + temporaryScore[29] + ", " + temporaryScore[30] + ", " + temporaryScore[31] + "},";
 
             string txt = string.Empty;
             if (SaveData.GetInt("difficulty", 1) == 0)
             {
-                txt = txt2Mod;
+                txt = txtEasy;
             }
             else if(SaveData.GetInt("difficulty", 1) == 1)
             {
-                txt = txt1Mod;
+                txt = txtNormal;
             } else if (SaveData.GetInt("difficulty", 1) == 2)
             {
-                txt = txt2;
+                txt = txtHard;
             }
 
             Debug.Log(txt);

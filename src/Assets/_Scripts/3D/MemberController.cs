@@ -132,8 +132,8 @@ public class MemberController : MonoBehaviour
         go.GetComponent<AnimalController>().id = id;
         go.GetComponent<AnimalController>().Appear();
 
-        var go4 = Instantiate(appearLineFX, go.transform.position, Quaternion.identity);
-        Destroy(go4, 1);
+        var fx = Instantiate(appearLineFX, go.transform.position, Quaternion.identity);
+        Destroy(fx, 1);
 
         memberBoxController.showedMemberNum.Value++;
         permanentMember.Add(go);
@@ -179,8 +179,8 @@ public class MemberController : MonoBehaviour
 
             StartCoroutine(ChangeOrder());
 
-            var go4 = Instantiate(disappearLineFX, go.transform.position, Quaternion.identity);
-            Destroy(go4, 1);
+            var fx = Instantiate(disappearLineFX, go.transform.position, Quaternion.identity);
+            Destroy(fx, 1);
 
             memberBoxController.showedMemberNum.Value--;
         }
@@ -216,8 +216,8 @@ public class MemberController : MonoBehaviour
 
     public void ShowPaperShower(Vector3 pos)
     {
-        var go5 = Instantiate(paperShowerOwnedAnimal, pos, Quaternion.identity);
-        Destroy(go5, 4);
+        var fx = Instantiate(paperShowerOwnedAnimal, pos, Quaternion.identity);
+        Destroy(fx, 4);
     }
 
     public void Breakup(bool isTemporary)

@@ -1123,11 +1123,11 @@ public class BattleManager : MonoBehaviour
 
     private void CameraFromPause(bool isFromBonus = false)
     {
-        int f = isFromBonus ? 1 : 0;
-        int beatLength = battleDifficulty.GetBattleLength(battleData.turnNum + f);
+        int turnOffset = isFromBonus ? 1 : 0;
+        int beatLength = battleDifficulty.GetBattleLength(battleData.turnNum + turnOffset);
         if (battleData.enemys.Last() != null)
         {
-            cameraController.EnemyTurn(battleData.enemys.Last().transform.position, player.transform.position, beatLength, battleData.turnNum + f, battleData.isBoss);
+            cameraController.EnemyTurn(battleData.enemys.Last().transform.position, player.transform.position, beatLength, battleData.turnNum + turnOffset, battleData.isBoss);
         }
     }
 

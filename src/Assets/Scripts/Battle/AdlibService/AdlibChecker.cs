@@ -401,15 +401,15 @@ public class AdlibChecker
 
     bool IsPretyWoman(int[] beats)
     {
-        int zeroNum = 0;
+        int snareNum = 0;
         for (int i = 0; i < beats.Length; i++)
         {
             if (i % 4 == 0 && beats[i] == 8)
             {
-                zeroNum++;
+                snareNum++;
             }
         }
-        return zeroNum == beats.Length / 4;
+        return snareNum == beats.Length / 4;
     }
 
     bool IsRockYou(int[] beats)
