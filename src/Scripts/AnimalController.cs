@@ -258,7 +258,7 @@ public class AnimalController : MonoBehaviour
         seq.Append(transform.DOScale(Vector3.one*baseSize, 0.2f).SetEase(Ease.InOutCubic));
         if (isEnemy)
         {
-            var fx = Instantiate(stepEffect, transform.position, Quaternion.Euler(0, 180L, 0));
+            var fx = Instantiate(stepEffect, transform.position, Quaternion.Euler(0, 180, 0));
             Destroy(fx, 1);
         }
     }
@@ -319,7 +319,7 @@ public class AnimalController : MonoBehaviour
         yield return null;
         var seq = DOTween.Sequence();
         seq.Append(transform.DOScale(new Vector3(1, 1, 1), 1).SetEase(Ease.InOutCubic));
-        seq.Join(transform.DORotate(new Vector3(0f, 1800L, 0.0f), 1, RotateMode.FastBeyond360).SetEase(Ease.InOutCubic));
+        seq.Join(transform.DORotate(new Vector3(0f, 1800, 0.0f), 1, RotateMode.FastBeyond360).SetEase(Ease.InOutCubic));
     }
 
     public void Encounter(Vector3 pos, bool isBoss = false)
@@ -437,7 +437,7 @@ public class AnimalController : MonoBehaviour
         }
         if (!savedData.isMuted)
         {
-            audioPlayer.SetVolume(time / (float)savedData.showedNum);
+            audioPlayer.SetVolume(time / savedData.showedNum);
         }
         else
         {

@@ -202,7 +202,7 @@ public class HUDController : MonoBehaviour
             .OnComplete(() => {
                 iconFinder.GetComponent<Canvas>().enabled = false;
             })
-            .SetId<DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions>>("Finder");
+            .SetId("Finder");
     }
 
     private void UpdateFinderIconPos()

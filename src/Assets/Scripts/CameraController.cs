@@ -1100,11 +1100,11 @@ public class CameraController : MonoBehaviour {
             .Subscribe(touches => { 
                 if (Input.touches.Count() > 1) {
                     if (lastPos != Vector3.zero) {
-                        Vector3 addPos = lastPos - Vector3.Lerp((Vector3)touches[0].position, (Vector3)touches[1].position, 0.5f);
+                        Vector3 addPos = lastPos - Vector3.Lerp(touches[0].position, touches[1].position, 0.5f);
                         addPos.y = -addPos.y;
                         targetOffset -= addPos / 500;
                     }
-                    lastPos = Vector3.Lerp((Vector3)touches[0].position, (Vector3)touches[1].position, 0.5f);
+                    lastPos = Vector3.Lerp(touches[0].position, touches[1].position, 0.5f);
                 }else {
                     lastPos = Vector3.zero;
                 }

@@ -759,7 +759,7 @@ public class BattleManager : MonoBehaviour
 
     void BossAttacked()
     {    
-        float beatC = (float)battleData.turnNum / (float)BossTime - (float)(battleData.pointCounter.Value+1) / (float)BossTime + 2f - (float)battleData.turnNum / (float)(5 * BossTime);
+        float beatC = (float)battleData.turnNum / BossTime - (float)(battleData.pointCounter.Value+1) / BossTime + 2f - (float)battleData.turnNum / (5 * BossTime);
 
 
 
