@@ -58,10 +58,8 @@ public class GameManager : MonoBehaviour
 		touchManager = GetComponent<TouchManager>();
 		
 		//保存してあるボリュームを取得する
-		float vol1 = SaveData.GetFloat("volumeSE", 1f) * 60f - 60f;
-		audioMixer.SetFloat("SE", vol1);
-		float vol2 = SaveData.GetFloat("volumeBGM", 1f) * 60f - 60f;
-		audioMixer.SetFloat("BGM", vol2);
+		audioMixer.SetFloat("SE", SaveData.GetFloat("volumeSE", 1f) * 60f - 60f);
+		audioMixer.SetFloat("BGM", SaveData.GetFloat("volumeBGM", 1f) * 60f - 60f);
 		
 		battleManager = GetComponent<BattleManager>();
 		

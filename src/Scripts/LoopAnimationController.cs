@@ -69,7 +69,7 @@ public class LoopAnimationController : MonoBehaviour
 
     public void IncrementItemLength(int turnNum)
     {
-        itemLength.Value = turnNum / 7;
+        itemLength.Value = turnNum / BattleManager.BossTime;
     }
 
     public void ClearItemLength()

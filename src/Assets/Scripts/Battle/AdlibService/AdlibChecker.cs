@@ -31,7 +31,7 @@ public class AdlibChecker
 
     public AdlibChecker()
     {
-        Dictionary<Trick, string> trickNameDic = new Dictionary<Trick, string>(){
+        trickNameDic = new Dictionary<Trick, string>(){
             {Trick.NiceStart, "T_NICESTART"},
             { Trick.NiceAccent, "T_NICEACCENT"},
             { Trick.NiceBase, "T_NICEBASE"},
@@ -50,9 +50,8 @@ public class AdlibChecker
             { Trick.SkipOnBeat, "T_SKIPONBEAT"},
             { Trick.Synchronization, "T_SYNCHRONIZATION"},
         };
-        this.trickNameDic = trickNameDic;
 
-        Dictionary<Trick, int> trickPointDic = new Dictionary<Trick, int>
+        trickPointDic = new Dictionary<Trick, int>
         {
             { Trick.NiceStart, 3},
             { Trick.NiceAccent, 5},
@@ -72,7 +71,6 @@ public class AdlibChecker
             { Trick.SkipOnBeat, 7},
             { Trick.Synchronization, 20},
         };
-        this.trickPointDic = trickPointDic;
     }
 
     public string GetName(Trick trick)
