@@ -92,9 +92,9 @@ public class CharacterSelectController : MonoBehaviour
 		string playerId = SaveData.GetString("playerId", "boy");
 	
 		float itemHeight = 0;
-		var tempSet = Instantiate (subTitle, content.transform);
-		tempSet.GetComponent<RectTransform> ().anchoredPosition = new Vector3(12, 0, 0);
-		tempSet.GetComponent<Text> ().text = LocalizationManager.instance.GetLocalizedValue("SUBTITLE_PEOPLE");
+		var peopleSubTitle = Instantiate (subTitle, content.transform);
+		peopleSubTitle.GetComponent<RectTransform> ().anchoredPosition = new Vector3(12, 0, 0);
+		peopleSubTitle.GetComponent<Text> ().text = LocalizationManager.instance.GetLocalizedValue("SUBTITLE_PEOPLE");
 
 		var iap = Camera.main.GetComponent<GameManager>().iap;
 		for (int i = 0; i < this.playerId.Length; i ++) {
@@ -135,15 +135,15 @@ public class CharacterSelectController : MonoBehaviour
 		}
 		
 		itemHeight -= 12;
-		var tempSet2 = Instantiate (subTitle, content.transform);
-		tempSet2.GetComponent<RectTransform> ().anchoredPosition = new Vector3(12, itemHeight, 0);
-		tempSet2.GetComponent<Text> ().text = LocalizationManager.instance.GetLocalizedValue("SUBTITLE_ANIMAL");
+		var animalSubTitle = Instantiate (subTitle, content.transform);
+		animalSubTitle.GetComponent<RectTransform> ().anchoredPosition = new Vector3(12, itemHeight, 0);
+		animalSubTitle.GetComponent<Text> ().text = LocalizationManager.instance.GetLocalizedValue("SUBTITLE_ANIMAL");
 
-		var temHeight = itemHeight;
+		var animalTop = itemHeight;
 		for (int i = 0; i < memberId.Length; i ++) {
 			GameObject playerItem = Instantiate(preCharacterItem, content.transform);
 			var x = 8 + (i % 4) * (playerItem.GetComponent<RectTransform> ().sizeDelta.x + 4);
-			var y = temHeight- 26 - Mathf.Floor (i / 4) * (playerItem.GetComponent<RectTransform> ().sizeDelta.y + 4);
+			var y = animalTop- 26 - Mathf.Floor (i / 4) * (playerItem.GetComponent<RectTransform> ().sizeDelta.y + 4);
 			playerItem.GetComponent<RectTransform> ().anchoredPosition = new Vector3(x, y, 0);
 
 			playerItem.GetComponent<CharacterSelectorItem> ().id = memberId[i];

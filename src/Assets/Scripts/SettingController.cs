@@ -163,20 +163,20 @@ public class SettingController : MonoBehaviour
 
 					SaveData.SetClass<ListItemData>(monsters[i], itemData);
 				}
-				string[] keysUnlock = Camera.main.GetComponent<ResourceManager>().idBuildingsCity;
+				string[] keysCity = Camera.main.GetComponent<ResourceManager>().idBuildingsCity;
 				string[] keysKitchen = Camera.main.GetComponent<ResourceManager>().idBuildingsKitchen;
 				string[]  keysPark = Camera.main.GetComponent<ResourceManager>().idBuildingsPark;
 
-				string[][] keys2 = {keysUnlock, keysKitchen, keysPark};
-				for (int j = 0; j < keys2.Length; j++)
+				string[][] keys = {keysCity, keysKitchen, keysPark};
+				for (int j = 0; j < keys.Length; j++)
 				{
-					for (int i = 0; i < keys2[j].Length; i++)
+					for (int i = 0; i < keys[j].Length; i++)
 					{
-						ListItemData itemData = SaveData.GetClass<ListItemData>(keys2[j][i], new ListItemData());
+						ListItemData itemData = SaveData.GetClass<ListItemData>(keys[j][i], new ListItemData());
 						itemData.isUnlockBuilding = true;
 						itemData.isShowingBuilding = true;
 
-						SaveData.SetClass<ListItemData>(keys2[j][i], itemData);
+						SaveData.SetClass<ListItemData>(keys[j][i], itemData);
 					}
 				}
 
@@ -203,10 +203,10 @@ public class SettingController : MonoBehaviour
 			textLevel.text = (SaveData.GetInt("playerLevel", 0) + 1).ToString();
 			sliderLevel.value = SaveData.GetInt("playerLevel", 0) / 30f;
 			sliderLevel.onValueChanged.AddListener((float a) => {
-				int t2 = Mathf.FloorToInt(sliderLevel.value * 30f);
-				textLevel.text = (t2 + 1).ToString();
+				int level = Mathf.FloorToInt(sliderLevel.value * 30f);
+				textLevel.text = (level + 1).ToString();
 
-				Camera.main.GetComponent<ChallengeManager>().reactiveLevel.Value = t2;
+				Camera.main.GetComponent<ChallengeManager>().reactiveLevel.Value = level;
 			});
 			
 			contentRect.sizeDelta = new Vector2(contentRect.sizeDelta.x, 1000);

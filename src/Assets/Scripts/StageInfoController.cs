@@ -8,8 +8,8 @@ public class StageInfoController : MonoBehaviour
 
 	public void SetText()
 	{
-		int v = SaveData.GetInt("stageIndex", 0);
-		string key = Camera.main.GetComponent<ResourceManager>().GetNameStage()[v];
+		int stageIndex = SaveData.GetInt("stageIndex", 0);
+		string key = Camera.main.GetComponent<ResourceManager>().GetNameStage()[stageIndex];
 		stageTitle.text = LocalizationManager.instance.GetLocalizedValue(key);
 
 		System.TimeSpan timeUntilChange = Camera.main.GetComponent<TimeManager>().GetTimeToNexchange();
