@@ -192,7 +192,7 @@ public class LandscapeBoxController : MonoBehaviour
         for (var i = 0; i < buildings.Length; i++)
         {
             // リストの生成
-            var go = GameObject.Instantiate<GameObject>(preListItem, listItems.transform);
+            var go = GameObject.Instantiate(preListItem, listItems.transform);
             //プレハブをCanvasに対する子要素にして、位置を調整
             go.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -(itemHeight + 2) * i);
 

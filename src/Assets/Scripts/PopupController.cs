@@ -334,11 +334,11 @@ public class PopupController : MonoBehaviour {
 			photoSuccessGO.GetComponent<RectTransform>().rect.height*photoSuccessGO.transform.localScale.y);
 		Debug.Log ("rect: (" + rect.x + ", " + rect.y + ", " + rect.width + ", " + rect.height + ")");
 		// 텍스쳐 생성
-		Texture2D texture = new Texture2D ((int)(rect.width * (float)resolution)-1, (int)(rect.height*(float)resolution)-1);
+		Texture2D texture = new Texture2D ((int)(rect.width * resolution)-1, (int)(rect.height*resolution)-1);
 
 		// get pixels from screen
-		texture.ReadPixels (new Rect(rect.x*(float)resolution+1, rect.y*(float)resolution+1,
-			rect.width*(float)resolution-1, rect.height*(float)resolution-1), 0, 0);
+		texture.ReadPixels (new Rect(rect.x*resolution+1, rect.y*resolution+1,
+			rect.width*resolution-1, rect.height*resolution-1), 0, 0);
 		texture.Apply ();
 		// convert
 		byte[] bytes = texture.EncodeToPNG ();

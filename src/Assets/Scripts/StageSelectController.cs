@@ -71,7 +71,7 @@ public class StageSelectController : MonoBehaviour
 
 		for (int i = 0; i < stageNum; i++)
 		{
-			GameObject item = Instantiate(stageSelectItem, content.gameObject.transform) as GameObject;
+			GameObject item = Instantiate(stageSelectItem, content.gameObject.transform);
 			item.GetComponent<StageSelectItemController>().Resize(transform.parent.parent.GetComponent<RectTransform>());
 
 			itemWidth = item.GetComponent<RectTransform>().sizeDelta.x;
@@ -116,7 +116,7 @@ public class StageSelectController : MonoBehaviour
 			item.GetComponent<StageSelectItemController>().currentStage.SetActive(isCurrentStage);
 
 			float markerPosX = i * (16) - (16 * (stageNum - 1)) / 2;
-			GameObject marker = Instantiate(pagingMarker, transform) as GameObject;
+			GameObject marker = Instantiate(pagingMarker, transform);
 			marker.GetComponent<RectTransform>().anchoredPosition = new Vector2(markerPosX, 60);
 			markers.Add(marker);
 		}
