@@ -19,9 +19,8 @@ public class AdManager : MonoBehaviour {
     public string placementId = "rewardedVideo";
 
     void Start () {
-        string gameId = string.Empty;
 		// 以下はご自身のゲームのものに差し替えてください
-		gameId = "YOUR_UNITY_ADS_GAME_ID";
+		string gameId = "YOUR_UNITY_ADS_GAME_ID";
 		Advertisement.Initialize(gameId, false);
     }
 

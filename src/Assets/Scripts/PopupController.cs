@@ -220,9 +220,7 @@ public class PopupController : MonoBehaviour {
 	}
 
 	string MakeCapitalName (string id) {
-		string name = id;
-		name = name.ToUpper ();
-		return name;
+		return id.ToUpper ();
 	}
 
     public void ShowLoginPopup()

@@ -54,13 +54,11 @@ public class SettingController : MonoBehaviour
 
 
 		sliderFX.onValueChanged.AddListener((float a) => {
-			float v2 = (sliderFX.value - 1) * 60;
-			audioMixer.SetFloat("SE", v2);
+			audioMixer.SetFloat("SE", (sliderFX.value - 1) * 60);
 			SaveData.SetFloat("volumeSE", sliderFX.value);
 		});
 		sliderBGM.onValueChanged.AddListener((float a) => {
-			float v2 = (sliderBGM.value - 1) * 60;
-            audioMixer.SetFloat("BGM", v2);
+            audioMixer.SetFloat("BGM", (sliderBGM.value - 1) * 60);
 			SaveData.SetFloat("volumeBGM", sliderBGM.value);
 		});
 		localizeDropdown.onValueChanged.AddListener((int a) => {
